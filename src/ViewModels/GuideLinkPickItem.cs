@@ -1,0 +1,7 @@
+namespace DeathNotice.ViewModels;
+
+public sealed class GuideLinkPickItem
+{
+    public int Id { get; init; }
+    public string Title { get; init; } = "";
+}
