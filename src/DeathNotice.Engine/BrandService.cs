@@ -18,6 +18,12 @@ public sealed class BrandService
         private set => _displayName = string.IsNullOrWhiteSpace(value) ? null : value;
     }
 
+    /// <summary>The provider a new email account in the setup wizard is filed under.</summary>
+    public string DefaultEmailProvider => "Email";
+
+    /// <summary>This build names no utility companies; the wizard then files each utility under its service.</summary>
+    public string? UtilityProvider(string serviceKind) => null;
+
     /// <summary>
     /// Sets the window title from the active app-brand when one is uploaded; otherwise the default build name.
     /// </summary>

@@ -54,7 +54,7 @@ public partial class StepEditViewModel : BaseViewModel
     private async Task LoadAsync(int id)
     {
         _step = id > 0
-            ? await _database.GetObjectAsync<GuideStep>(id)
+            ? await _database.GetStepAsync(id)
             : new GuideStep();
 
         StepTitle = _step.Title;
@@ -95,7 +95,7 @@ public partial class StepEditViewModel : BaseViewModel
     private async Task AppendLinkSnippetAsync(StepLinkKind kind, GuideLinkPickItem selected)
     {
         var accountId = kind == StepLinkKind.Account ? selected.Id : selected.RelatedAccountId!.Value;
-        var account = await _database.GetAccountAsync(accountId) ?? new AccountEntry { Id = accountId };
+        var account = await _database.GetAccountEntryAsync(accountId) ?? new AccountEntry { Id = accountId };
 
         int? contactId = null;
         if (kind == StepLinkKind.Contact)
@@ -114,12 +114,24 @@ public partial class StepEditViewModel : BaseViewModel
         _step.Title = StepTitle ?? "";
         _step.Body = Body ?? "";
         _step.SortOrder = int.TryParse(SortOrderText, out var sort) ? sort : _step.SortOrder;
-        _step.UpdatedUtc = DateTime.UtcNow.ToString("O");
+        _step.UpdatedAt = DateTime.UtcNow.ToString("O");
 
-        await _database.SaveObjectAsync(_step, "GuideStep");
+        await _database.SaveStepAsync(_step);
         await Shell.Current.GoToAsync("..");
     }
 
     [RelayCommand]
     private async Task CancelAsync() => await Shell.Current.GoToAsync("..");
+
+    private async Task FillAccountsAsync()
+    {
+        _accounts.ReplaceWith((await _database.GetAccountsAsync()).Select(a => new GuideLinkPickItem { Id = a.Id, Title = a.Title }));
+        HasAccounts = _accounts.Count > 0;
+    }
+
+    private async Task FillContactsAsync()
+    {
+        _contacts.ReplaceWith((await _database.GetContactsAsync()).Select(c => new GuideLinkPickItem { Id = c.Id, Title = c.Name, RelatedAccountId = 0 }));
+        HasContacts = _contacts.Count > 0;
+    }
 }

@@ -34,8 +34,8 @@ public partial class StepsViewModel : BaseViewModel
         if (step == null || string.IsNullOrWhiteSpace(step.Title))
             return;
 
-        step.UpdatedUtc = DateTime.UtcNow.ToString("O");
-        await _database.SaveObjectAsync(step, "GuideStep", _session.UserId);
+        step.UpdatedAt = DateTime.UtcNow.ToString("O");
+        await _database.SaveStepAsync(step);
     }
 
     [RelayCommand]
@@ -57,11 +57,11 @@ public partial class StepsViewModel : BaseViewModel
             Title = "",
             Body = "",
             SortOrder = Steps.Count,
-            UpdatedUtc = DateTime.UtcNow.ToString("O")
+            UpdatedAt = DateTime.UtcNow.ToString("O")
         };
 
-        var id = await _database.SaveObjectAsync(stub, "GuideStep", _session.UserId);
-        await Shell.Current.GoToAsync($"{Routes.StepEdit}?id={id}");
+        await _database.SaveStepAsync(stub);
+        await Shell.Current.GoToAsync($"{Routes.StepEdit}?id={stub.Id}");
     }
 
     [RelayCommand]
@@ -73,7 +73,7 @@ public partial class StepsViewModel : BaseViewModel
         if (!await _dialogs.ConfirmAsync("Delete step", $"Delete '{step.Title}'?"))
             return;
 
-        await _database.DeleteGuideStepAsync(step.Id);
+        await _database.DeactivateStepAsync(step.Id);
         Steps.RemoveIfPresent(step);
     }
 }

@@ -6,7 +6,7 @@ public partial class App : Application
 	// ── Dependency injection service provider ─────────────────────────────────
 	// Set by MauiProgram.CreateMauiApp() from the built app's service provider.
 	private static IServiceProvider? _services;
-	public static IServiceProvider Services { set => _services = value; }
+	public static IServiceProvider Services { get => _services!; set => _services = value; }
 
 	// ── Version string ────────────────────────────────────────────────────────
 	// Shown in the Mac window title.

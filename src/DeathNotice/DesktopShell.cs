@@ -15,7 +15,7 @@ public static partial class DesktopShell
 	/// True only on a real Mac window (not iOS/Android, not headless CI build).
 	/// Always false on Windows/Linux — use IsDesktop for those.
 	/// </summary>
-	public static bool IsMacDesktop { get; } = CheckIsMacDesktop();
+	public static bool IsMacDesktop { get; } = MacDesktopShell.IsMacDesktop;
 
 	/// <summary>
 	/// True on any non-mobile desktop platform (Mac, Windows, Linux).

@@ -1,5 +1,7 @@
+using DeathNotice.Data;
 using DeathNotice.Pages;
 using DeathNotice.Services;
+using DeathNotice.ViewModels;
 using Microsoft.Maui.LifecycleEvents;
 using SQLitePCL;
 using System;
@@ -11,7 +13,9 @@ public static class MauiProgram {
   public static MauiApp CreateMauiApp() {
     Batteries_V2.Init();
 
+#if MACCATALYST
     SafeAppleAppInfo.Install();   // ← must be before builder.Build()
+#endif
 
     var builder = MauiApp.CreateBuilder()
       .UseMauiApp<App>()
@@ -19,7 +23,10 @@ public static class MauiProgram {
         fonts.AddFont("OpenSans-Regular.ttf", "OpenSansRegular");
         fonts.AddFont("OpenSans-Semibold.ttf", "OpenSansSemibold");
       })
-      .ConfigureLifecycleEvents(events => events.AddAppleSceneCallbacks()); // Scene connected
+#if MACCATALYST
+      .ConfigureLifecycleEvents(events => events.AddAppleSceneCallbacks()) // Scene connected
+#endif
+      ;
 
     // ── Core services (singletons) ────────────────────────────────────────────
     //
@@ -28,12 +35,15 @@ public static class MauiProgram {
     // DatabaseService: owns the SQLite connection; singleton avoids reconnecting.
     // DocumentParserService: stateless text processor; singleton is fine.
     builder.Services.AddSingleton(AppSettings.Load());
-    builder.Services.AddSingleton<DatabaseService>();
-    builder.Services.AddSingleton<DocumentParserService>();
-
-    builder.Services.AddHttpClient<TelegramService>(client => {
-      client.Timeout = TimeSpan.FromSeconds(30);
-    });
+    builder.Services.AddSingleton<AppDatabase>();
+    builder.Services.AddSingleton<VaultCryptoService>();
+    builder.Services.AddSingleton<SessionService>();
+    builder.Services.AddSingleton<VaultService>();
+    builder.Services.AddSingleton<DialogService>();
+    builder.Services.AddSingleton<DataBackupService>();
+    builder.Services.AddSingleton<CloudBackupService>();
+    builder.Services.AddSingleton<DocumentStorageService>();
+    builder.Services.AddSingleton<BrandService>();
 
     // ContactsRepository: SQLite-backed person lookup.
     // PersonContactResolver.AttachRepository() must be called post-build so the
@@ -48,23 +58,41 @@ public static class MauiProgram {
     //   share the same instance.
     builder.Services.AddSingleton<MainPage>();
 
-    // DataAnalyticsPage is the Shell /analytics tab.
-    builder.Services.AddSingleton<DataAnalyticsPage>();
-    builder.Services.AddSingleton<DataAnalyticsViewModel>();
+    // The steps list is shared by the Steps pane and the GuideView route.
+    builder.Services.AddSingleton<StepsViewModel>();
 
     // Transient page registrations — Shell routes navigate to fresh instances.
     builder.Services.AddTransient<SettingsPage>();
-    builder.Services.AddTransient<OfficersPage>();
-    builder.Services.AddTransient<ArchiveBrowserPage>();
+    builder.Services.AddTransient<GatePage>();
+    builder.Services.AddTransient<HomePage>();
+    builder.Services.AddTransient<AccountsPage>();
+    builder.Services.AddTransient<AccountEditPage>();
+    builder.Services.AddTransient<AccountDetailPage>();
+    builder.Services.AddTransient<CategoriesPage>();
+    builder.Services.AddTransient<ContactsPage>();
+    builder.Services.AddTransient<ContactEditPage>();
+    builder.Services.AddTransient<DocumentsPage>();
+    builder.Services.AddTransient<DocumentViewPage>();
+    builder.Services.AddTransient<Views.DocumentEditorPage>();
+    builder.Services.AddTransient<StepEditPage>();
 
     // Transient ViewModel registrations.
-    builder.Services.AddTransient<DataAnalyticsViewModel>();
+    builder.Services.AddTransient<GateViewModel>();
+    builder.Services.AddTransient<SetupWizardViewModel>();
+    builder.Services.AddTransient<HomeViewModel>();
+    builder.Services.AddTransient<CheckViewModel>();
 
     builder.Services.AddTransient<SettingsViewModel>();
 
-    builder.Services.AddTransient<OfficersViewModel>();
-
-    builder.Services.AddTransient<ArchiveBrowserViewModel>();
+    builder.Services.AddTransient<AccountsViewModel>();
+    builder.Services.AddTransient<AccountEditViewModel>();
+    builder.Services.AddTransient<AccountDetailViewModel>();
+    builder.Services.AddTransient<CategoriesViewModel>();
+    builder.Services.AddTransient<ContactsViewModel>();
+    builder.Services.AddTransient<ContactEditViewModel>();
+    builder.Services.AddTransient<DocumentsViewModel>();
+    builder.Services.AddTransient<DocumentViewViewModel>();
+    builder.Services.AddTransient<StepEditViewModel>();
 
     var app = builder.Build();
 
@@ -74,7 +102,7 @@ public static class MauiProgram {
 
     // Ensure the on-disk database reflects any columns added since
     // the file was first created.
-    _ = app.Services.GetRequiredService<DatabaseService>().MigrateSchemaAsync();
+    _ = app.Services.GetRequiredService<AppDatabase>().InitializeAsync();
 
     // Attach the SQLite-backed resolver now that ContactsRepository is available.
     var repo = app.Services.GetRequiredService<ContactsRepository>();

@@ -1,4 +1,6 @@
+#if MACCATALYST
 using UIKit;
+#endif
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 

@@ -21,6 +21,23 @@ public class DocumentViewPage : ContentPage
         InitializeComponent();
     }
 
+    public DocumentViewPage(DocumentViewViewModel vm) : this()
+    {
+        BindingContext = vm;
+        this.SetBinding(TitleProperty, nameof(vm.DocumentTitle));
+        Content = new ScrollView
+        {
+            Content = PageParts.Stack(
+                PageParts.Text(nameof(vm.Kind), 12),
+                PageParts.Text(nameof(vm.Body)),
+                PageParts.Notes("Notes", nameof(vm.Notes)),
+                PageParts.Action("Save notes", vm.SaveNotesCommand).Shown(nameof(vm.CanEdit)),
+                PageParts.Action("Open file", vm.OpenExternallyCommand),
+                PageParts.Action("Delete", vm.DeleteCommand).Shown(nameof(vm.CanRemove)),
+                PageParts.Action("Back", vm.GoBackCommand))
+        };
+    }
+
     private void InitializeComponent()
     {
         SetDynamicResource(BackgroundColorProperty, "ColorDefaultCell");

@@ -32,9 +32,9 @@ public partial class ContactsViewModel : BaseViewModel
     private async Task RefreshAsync()
     {
         var settings = await _database.GetApplicationSettingAsync();
-        _phoneRegionCode = PhoneFormatter.NormalizeRegionCode(settings?.DefaultPhoneRegionCode);
+        _phoneRegionCode = CountryCatalog.Normalize(settings?.DefaultPhoneRegionCode);
         CanEdit = await _session.HasEditAccessAsync();
-        var contacts = await _database.LoadPersonContactsAsync();
+        var contacts = await _database.GetContactsAsync();
         Contacts.Clear();
         foreach (var contact in contacts)
             Contacts.Add(contact);
@@ -46,7 +46,7 @@ public partial class ContactsViewModel : BaseViewModel
         if (!await _session.RequestEditAccessAsync(SensitiveActionScope.VitalContacts))
             return;
 
-        await Shell.Current.GoToAsync($"{nameof(Views.ContactEditorPage)}?id=0");
+        await Shell.Current.GoToAsync($"{nameof(Pages.ContactEditPage)}?id=0");
     }
 
     [RelayCommand]
@@ -55,7 +55,7 @@ public partial class ContactsViewModel : BaseViewModel
         if (!await _session.RequestEditAccessAsync(SensitiveActionScope.VitalContacts))
             return;
 
-        await Shell.Current.GoToAsync($"{nameof(Views.ContactEditorPage)}?id={contact.Id}");
+        await Shell.Current.GoToAsync($"{nameof(Pages.ContactEditPage)}?id={contact.Id}");
     }
 
     [RelayCommand]
@@ -85,10 +85,10 @@ public partial class ContactsViewModel : BaseViewModel
         if (!await _session.RequestEditAccessAsync(SensitiveActionScope.VitalContacts))
             return;
 
-        if (!await _dialogs.ConfirmAsync("Удалить контакт", $"Контакт {contact.FullName} или {contact.Role} будет удалён.", "Удалить", "Отмена"))
+        if (!await _dialogs.ConfirmAsync("Удалить контакт", $"Контакт {contact.Name} или {contact.Relationship} будет удалён.", "Удалить", "Отмена"))
             return;
 
-        await _database.DeletePersonContactAsync(contact);
+        await _database.DeleteContactAsync(contact.Id);
         await RefreshAsync();
     }
 }

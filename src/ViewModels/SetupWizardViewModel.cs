@@ -133,7 +133,7 @@ public partial class SetupWizardViewModel : BaseViewModel
         {
             if (string.IsNullOrWhiteSpace(RecipientName) || string.IsNullOrWhiteSpace(AuthorName))
             {
-                await Shell.Current.DisplayAlert(_brand.AppName, "Please enter both names before continuing.", "OK");
+                await Shell.Current.DisplayAlert(_brand.DisplayName, "Please enter both names before continuing.", "OK");
                 return;
             }
 

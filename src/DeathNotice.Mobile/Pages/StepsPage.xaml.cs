@@ -10,11 +10,19 @@ public partial class StepsPage : ContentPage
     public StepsPage()
     {
         InitializeComponent();
-        MessagesList.ItemsSource = MainPage.MessagesViewModel?.CurrentPageMessages;
+        var viewModel = App.Services.GetRequiredService<StepsViewModel>();
+        BindingContext = viewModel;
+        MessagesList.ItemsSource = MainPage.MessagesViewModel?.CurrentPageMessages ?? viewModel.Steps;
+        MessagesList.ItemTemplate = new DataTemplate(() => PageParts.Row(
+            new Entry { Placeholder = "Step" }.With(e => e.SetBinding(Entry.TextProperty, nameof(GuideStep.Title))),
+            PageParts.ItemAction("Save title", viewModel.PersistCommand),
+            PageParts.ItemAction("Edit", viewModel.EditCommand),
+            PageParts.ItemAction("Delete", viewModel.DeleteCommand)));
     }
 
     protected override void OnAppearing()
     {
         base.OnAppearing();
+        ((StepsViewModel)BindingContext).RefreshCommand.Execute(null);
     }
 }

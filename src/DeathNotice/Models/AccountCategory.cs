@@ -13,4 +13,6 @@ public sealed class AccountCategory
     public string Name { get; set; }
 
     public int SortOrder { get; set; }
+
+    public bool IsDefault { get; set; }
 }

@@ -24,6 +24,28 @@ public sealed class GuideDocument
 
     public DateTime AddedUtc { get; set; }
 
+    public int CategoryId { get; set; }
+
+    public int ItemId { get; set; }
+
+    public string DisplayTitle { get; set; }
+
+    public string FilePath { get; set; }
+
+    public string FileExtension { get; set; }
+
+    public string SourceType { get; set; }
+
+    public bool IsImportant { get; set; }
+
+    public bool Active { get; set; } = true;
+
+    public string UpdatedAt { get; set; }
+
+    public string BodyMarkdown { get; set; } = "";
+
+    public int WordCount { get; set; }
+
     [Ignore]
     public bool IsBuiltInHowTo { get; }
 }

@@ -17,4 +17,18 @@ public sealed class GuideStep
     public string Body { get; set; }
 
     public bool IsCompleted { get; set; }
+
+    public int ItemId { get; set; }
+
+    public int UserId { get; set; }
+
+    public string Warning { get; set; }
+
+    public bool Active { get; set; } = true;
+
+    public string UpdatedAt { get; set; }
+
+    public string Slug { get; set; }
+
+    public string Language { get; set; }
 }

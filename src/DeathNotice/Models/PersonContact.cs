@@ -22,4 +22,6 @@ public sealed class PersonContact
     public string Notes { get; set; }
 
     public int SortOrder { get; set; }
+
+    public string CountryCode { get; set; }
 }

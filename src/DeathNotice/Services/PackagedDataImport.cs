@@ -21,12 +21,12 @@ public static partial class PackagedDataImport
             throw new InvalidOperationException("The recovery package contains no database file.");
 
         var source = founds.OrderByDescending(File.GetLastWriteTimeUtc).First();
-        var target = Path.Combine(output, AppDatabase.DatabaseFileName + ".db");
+        var target = Path.Combine(output, GuidePaths.DatabaseFileName + ".db");
         File.Copy(source, target, overwrite: true);
 
         var json = Directory.GetFiles(backupFolder, "*.json", SearchOption.AllDirectories).FirstOrDefault();
         if (json is not null)
-            File.Copy(json, Path.Combine(output, AppDatabase.DatabaseFileName + ".json"), overwrite: true);
+            File.Copy(json, Path.Combine(output, GuidePaths.DatabaseFileName + ".json"), overwrite: true);
     }
 
     /// <summary>
@@ -37,7 +37,7 @@ public static partial class PackagedDataImport
     {
         try
         {
-            var databasePath = AppDatabase.DatabasePath;
+            var databasePath = GuidePaths.DatabasePath;
             if (File.Exists(databasePath))
                 File.Delete(databasePath);
 
@@ -58,5 +58,21 @@ public static partial class PackagedDataImport
         TryDelete(databasePath + "-wal");
         TryDelete(databasePath + "-shm");
         TryDelete(databasePath + "-journal");
+    }
+}
+
+public static partial class PackagedDataImport
+{
+    private static void TryDelete(string path)
+    {
+        try
+        {
+            if (File.Exists(path))
+                File.Delete(path);
+        }
+        catch
+        {
+            // Locked or already gone; the next launch tries again.
+        }
     }
 }

@@ -55,7 +55,7 @@ public partial class AccountDetailViewModel : BaseViewModel
             var account = await _database.GetAccountEntryAsync(id);
             _account = account ?? throw new InvalidOperationException("Account was not found.");
 
-            AccountTitle = account.AccountTitle;
+            AccountTitle = account.Title;
             Category = account.Category;
             WebsiteUrl = account.WebsiteUrl;
             Username = account.Username;
@@ -161,7 +161,7 @@ public partial class AccountDetailViewModel : BaseViewModel
         await RunBusyAsync(async () =>
         {
             _session.Kickout.MarkVaultModified();
-            await _database.DeleteAccountEntryAsync(_account.ItemId);
+            await _database.DeleteAccountEntryAsync(_account.Id);
             await Shell.Current.GoToAsync("..");
         });
     }

@@ -45,7 +45,7 @@ public partial class CategoriesViewModel : BaseViewModel
         IsBusy = true;
         try
         {
-            var items = await _database.GetCategoriesAsync();
+            var items = await _database.GetAccountCategoriesAsync();
             Categories.Clear();
             foreach (var c in items)
                 Categories.Add(c);
@@ -78,7 +78,7 @@ public partial class CategoriesViewModel : BaseViewModel
             return;
         }
 
-        await _database.SaveCategoryAsync(new AccountCategory { Name = name });
+        await _database.SaveAccountCategoryAsync(new AccountCategory { Name = name });
         NewCategoryName = string.Empty;
         await RefreshAsync();
     }
@@ -109,7 +109,7 @@ public partial class CategoriesViewModel : BaseViewModel
         }
 
         category.Name = updatedName;
-        await _database.SaveCategoryAsync(category);
+        await _database.SaveAccountCategoryAsync(category);
         await RefreshAsync();
     }
 
@@ -128,10 +128,13 @@ public partial class CategoriesViewModel : BaseViewModel
         if (!confirmed)
             return;
 
-        await _database.DeleteCategoryAsync(category.Id);
+        await _database.DeleteAccountCategoryAsync(category.Id);
         await RefreshAsync();
     }
 
     [RelayCommand]
     private async Task GoBackAsync() => await Shell.Current.GoToAsync("..");
+
+    private async Task<bool> ExistsNameAsync(string name, int excludeId = 0)
+        => (await _database.GetAccountCategoriesAsync()).Any(c => c.Id != excludeId && string.Equals(c.Name.Trim(), name, StringComparison.OrdinalIgnoreCase));
 }

@@ -82,7 +82,7 @@ public partial class ContactEditViewModel : BaseViewModel
         Email = (Email ?? string.Empty).Trim();
         Relationship = (Relationship ?? string.Empty).Trim();
         Notes = string.IsNullOrWhiteSpace(Notes) ? null : Notes.Trim();
-        Phone = NormalizePhone(PhoneRegionCode, Phone);
+        Phone = Helpers.PhoneFormatter.Normalize(Phone, PhoneRegionCode) ?? string.Empty;
 
         if (PersonName.Length == 0)
         {
@@ -167,5 +167,20 @@ public partial class ContactEditViewModel : BaseViewModel
         {
             await _dialogs.DisplayAlertAsync("Mail", ex.Message, "OK");
         }
+    }
+
+    [RelayCommand]
+    private void LoadItem(string? id) => ItemId = int.TryParse(id, out var value) ? value : 0;
+
+    [RelayCommand]
+    private async Task LoadDataAsync(string? kind)
+    {
+        _contact = ItemId > 0 ? await _database.GetContactAsync(ItemId) : null;
+        PersonName = _contact?.Name;
+        Relationship = _contact?.Relationship;
+        Phone = _contact?.Phone;
+        Email = _contact?.Email;
+        Notes = _contact?.Notes;
+        ApplyPhoneRegion(_contact?.CountryCode ?? (await _database.GetApplicationSettingAsync()).DefaultPhoneRegionCode);
     }
 }

@@ -3,6 +3,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using DeathNotice.Data;
 using DeathNotice.Models;
+using DeathNotice.Pages;
 using DeathNotice.Services;
 using DeathNotice.Resources.Strings;
 
@@ -24,7 +25,7 @@ public partial class SettingsViewModel : BaseViewModel
     private readonly BrandService _brand;
 
     private readonly IReadOnlyList<string> _phoneRegionNames =
-       PhoneRegion.Regions.Select(r => _localization.GetPhoneRegionName(r.Code)).ToList();
+       PhoneRegions.All.Select(r => _localization.GetPhoneRegionName(r.Code)).ToList();
 
     public IReadOnlyList<string> PhoneRegionNames => _phoneRegionNames;
 
@@ -76,9 +77,9 @@ public partial class SettingsViewModel : BaseViewModel
 
     partial void OnSelectedPhoneRegionNameChanged(string value)
     {
-        var region = PhoneRegion.Regions.FirstOrDefault(r =>
+        var region = PhoneRegions.All.FirstOrDefault(r =>
             string.Equals(_localization.GetPhoneRegionName(r.Code), value, StringComparison.OrdinalIgnoreCase))
-            ?? PhoneRegion.Default;
+            ?? PhoneRegions.UnitedStatesRegion;
 
         _vault.UpdatePhoneRegion(region.Code);
 
@@ -195,10 +196,10 @@ public partial class SettingsViewModel : BaseViewModel
                 await _database.DeleteContactAsync(c.Id);
             }
 
-            var funerals = await _database.GetFuneralsAsync();
+            var funerals = await _database.GetAccountsAsync();
             foreach (var f in funerals)
             {
-                await _database.DeleteFuneralAsync(f.Id);
+                await _database.DeleteAccountEntryAsync(f.Id);
             }
 
             await _session.ClearAsync();
@@ -229,7 +230,7 @@ public partial class SettingsViewModel : BaseViewModel
             await _database.SaveSettingsAsync(settings);
             ApplySettings(settings);
             _dialogs.ShowMessage(AppResources.Common_Success, AppResources.Message_MessageSettingsSaved);
-            await _brand.UpdateBrandTextAsync();
+            _brand.ApplyToChrome();
         }
         catch (Exception ex)
         {
@@ -281,4 +282,19 @@ public partial class SettingsViewModel : BaseViewModel
 
     [RelayCommand] private Task OpenContactsAsync() => Shell.Current.GoToAsync(AppRoutes.Contacts);
     [RelayCommand] private Task OpenCategoriesAsync() => Shell.Current.GoToAsync(AppRoutes.MessageCategories);
+
+    private static readonly LocalizationResourceManager _localization = LocalizationResourceManager.Instance;
+    private readonly NotificationScheduler _notificationScheduler = new();
+
+    private void ApplySettings(GuideSettings settings)
+    {
+        RecipientName = settings.RecipientName;
+        AuthorName = settings.AuthorName;
+        WelcomeTitle = settings.WelcomeTitle;
+        WelcomeMessage = settings.WelcomeMessage;
+        EditingLocked = _session.EditingLocked;
+        InstallIdText = AppInstallIdService.GetInstallIdAsync().GetAwaiter().GetResult();
+    }
+
+    private void RefreshCloudStatusDisplay() => _ = RefreshCloudStatusAsync();
 }

@@ -34,6 +34,10 @@ public partial class DocumentViewViewModel : BaseViewModel
     [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public DocumentViewViewModel(DeathNotice.Data.AppDatabase database, DeathNotice.Services.DocumentStorageService storage, DeathNotice.Services.SessionService session, DeathNotice.Services.DialogService dialogs)
     {
+        _database = database;
+        _storage = storage;
+        _session = session;
+        _dialogs = dialogs;
     }
     /// <inheritdoc/>
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("CommunityToolkit.Mvvm.SourceGenerators.ObservablePropertyGenerator", "8.4.0.0")]

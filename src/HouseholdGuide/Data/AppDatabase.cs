@@ -35,6 +35,7 @@ public sealed partial class AppDatabase
                 return;
             }
 
+            InsideInitialization.Value = true;
             Directory.CreateDirectory(Path.GetDirectoryName(GuidePaths.DatabasePath)!);
             _connection = new SQLiteAsyncConnection(GuidePaths.DatabasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.SharedCache);
             await Connection.ExecuteScalarAsync<string>("PRAGMA journal_mode=WAL");
@@ -47,6 +48,9 @@ public sealed partial class AppDatabase
             await Connection.CreateTableAsync<AppSetting>();
             await Connection.CreateTableAsync<AccountCategory>();
             await Connection.CreateTableAsync<AccountEntry>();
+            await Connection.CreateTableAsync<GuideFileLink>();
+            await Connection.CreateTableAsync<OnboardingProgress>();
+            await Connection.CreateTableAsync<PersonContact>();
             var manifestPath = Path.Combine(FileSystem.AppDataDirectory, GuidePaths.ManifestFileName);
             if (File.Exists(manifestPath))
             {
@@ -64,6 +68,10 @@ public sealed partial class AppDatabase
                 {
                     await ImportCsvSeedAsync();
                 }
+            }
+            if (await Connection.Table<AccountCategory>().CountAsync() == 0)
+            {
+                await Connection.InsertAllAsync(AccountCategories.Defaults.Select((name, i) => new AccountCategory { Name = name, SortOrder = i, IsDefault = true }));
             }
 
             _initialized = true;
@@ -101,7 +109,7 @@ public sealed partial class AppDatabase
             return await probe.Table<PersonListItem>().CountAsync() >= 5 &&
                 await probe.Table<AccountCategory>().CountAsync() >= 1 &&
                 await probe.ExecuteScalarAsync<int>(
-                    $"SELECT COUNT(*) FROM {nameof(GuideDocument)} WHERE {nameof(GuideDocument.BodyMarkdown)} = ''") == 0 &&
+                    $"SELECT COUNT(*) FROM Documents WHERE {nameof(GuideDocument.BodyMarkdown)} = ''") == 0 &&
                 await SnapshotManifestMatchesAsync(probe);
         }
         catch (SQLiteException)
@@ -193,7 +201,7 @@ public sealed partial class AppDatabase
         }
         foreach (var r in steps.Where(l => l.Active))
         {
-            stepRows.Add(new GuideStep { Id = int.Parse(r.Get("step_id")), ItemId = int.Parse(r.Get("item_id")), SortOrder = int.Parse(r.Get("step_order", "0")), Instruction = r.Get("instruction"), Warning = r.Get("warning"), Active = true, UpdatedAt = r.Get("updated_at", SeedData.ImportStamp) });
+            stepRows.Add(new GuideStep { Id = int.Parse(r.Get("step_id")), ItemId = int.Parse(r.Get("item_id")), SortOrder = int.Parse(r.Get("step_order", "0")), Title = r.Get("title"), Body = r.Get("instruction"), Slug = r.Get("slug"), Language = r.Get("language", "en"), Warning = r.Get("warning"), Active = true, UpdatedAt = r.Get("updated_at", SeedData.ImportStamp) });
         }
         foreach (var row in documents.Where(document => document.Active))
         {
@@ -248,12 +256,14 @@ public sealed partial class AppDatabase
 
     public async Task<string?> GetSettingAsync(string key)
     {
+        await WhenInitializedAsync();
         var setting = await Connection.Table<AppSetting>().FirstOrDefaultAsync(s => s.Key == key);
         return string.IsNullOrWhiteSpace(setting?.Value) ? null : setting.Value;
     }
 
     public async Task SetSettingAsync(string key, string? value)
     {
+        await WhenInitializedAsync();
         var existing = await Connection.Table<AppSetting>().FirstOrDefaultAsync(s => s.Key == key);
         if (existing is null)
         {
@@ -282,8 +292,8 @@ public sealed partial class AppDatabase
     public async Task DeleteAccountCategoryAsync(int id)
     {
         await InitializeAsync();
-        await Connection.ExecuteAsync($"DELETE FROM {nameof(AccountEntry)} WHERE {nameof(AccountEntry.CategoryId)} = ?", id);
-        await Connection.ExecuteAsync($"DELETE FROM {nameof(AccountCategory)} WHERE {nameof(AccountCategory.Id)} = ?", id);
+        await Connection.ExecuteAsync($"DELETE FROM Accounts WHERE {nameof(AccountEntry.CategoryId)} = ?", id);
+        await Connection.ExecuteAsync($"DELETE FROM AccountCategories WHERE {nameof(AccountCategory.Id)} = ?", id);
     }
 
     public async Task<int> GetAccountEntryCountAsync(int categoryId)
@@ -324,7 +334,7 @@ public sealed partial class AppDatabase
     {
         await InitializeAsync();
         var all = await Connection.Table<AccountEntry>().ToListAsync();
-        return all.FirstOrDefault(e => e.Id == id);
+        return OpenSecrets(all.FirstOrDefault(e => e.Id == id));
     }
 
     public async Task<int> SaveAccountEntryAsync(AccountEntry entry)
@@ -336,7 +346,7 @@ public sealed partial class AppDatabase
     public async Task DeleteAccountEntryAsync(int id)
     {
         await InitializeAsync();
-        await Connection.ExecuteAsync($"DELETE FROM {nameof(AccountEntry)} WHERE {nameof(AccountEntry.Id)} = ?", id);
+        await Connection.ExecuteAsync($"DELETE FROM Accounts WHERE {nameof(AccountEntry.Id)} = ?", id);
     }
 
     // ---- Guide updates & automatic backup ----------------------------------
@@ -379,7 +389,7 @@ public sealed partial class AppDatabase
                 continue;
             }
             Directory.CreateDirectory(Path.GetDirectoryName(dest)!);
-            var src = OpenPackagedFile(rel);
+            var src = OpenPackagedFile(SeedData.SeedFolder + "/" + rel);
             if (src is null)
             {
                 continue;
@@ -642,6 +652,6 @@ public sealed partial class AppDatabase
 
     public async Task DeactivateStepAsync(int id)
     {
-        await Connection.ExecuteAsync($"UPDATE {nameof(GuideStep)} SET {nameof(GuideStep.Active)} = 0 WHERE {nameof(GuideStep.Id)} = ?", id);
+        await Connection.ExecuteAsync($"UPDATE GuideSteps SET {nameof(GuideStep.Active)} = 0 WHERE {nameof(GuideStep.Id)} = ?", id);
     }
 }

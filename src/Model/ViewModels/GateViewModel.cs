@@ -79,7 +79,7 @@ namespace DeathNotice.ViewModels {
         private async Task PrepareAsync() {
             this.ErrorMessage = string.Empty;
 
-            if (await this._vault.HasCodeAsync()) {
+            if (await this._vault.CodeAlreadyExistsAsync()) {
                 this.IsSetupMode = false;
                 this.StoredHint = await this._vault.GetHintAsync() ?? string.Empty;
             }
@@ -105,7 +105,8 @@ namespace DeathNotice.ViewModels {
                 return;
             }
 
-            await this._vault.SetCodeAsync(this.UnlockCode, this.Hint);
+            this._session.Unlock(System.Security.Cryptography.RandomNumberGenerator.GetBytes(32));
+            await this._vault.CreateInitialUnlockCodeAsync(this.UnlockCode, this.Hint);
             await this._vault.MarkSetupDeferredAsync(false);
             await this._vault.ClearSetupFlagsAsync();
             ShowSetupWizard();
@@ -212,8 +213,7 @@ namespace DeathNotice.ViewModels {
                 Shell.Current.CurrentItem = new ShellContent {
                     Title = "Setup",
                     Content = new SetupWizardPage(),
-                    Route = "main",
-                    FlowDirection = FlowDirection.LeftToRight
+                    Route = "main"
                 };
             }
         }
@@ -222,10 +222,15 @@ namespace DeathNotice.ViewModels {
             if (Shell.Current is not null) {
                 Shell.Current.CurrentItem = new ShellContent {
                     Title = "Dashboard",
-                    Content = new DashboardPage(),
-                    Route = "main",
-                    FlowDirection = FlowDirection.LeftToRight
+                    Content = new Pages.MainPage(),
+                    Route = "main"
                 };
+            }
+        }
+
+        private static void ResetAppShell() {
+            if (Application.Current?.Windows.FirstOrDefault() is { } window) {
+                window.Page = new AppShell();
             }
         }
 

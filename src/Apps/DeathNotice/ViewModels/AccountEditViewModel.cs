@@ -94,16 +94,17 @@ public partial class AccountEditViewModel : BaseViewModel
     [RelayCommand]
     private Task CancelAsync() => Shell.Current.GoToAsync("..");
 
+    [RelayCommand]
     private async Task LoadAsync()
     {
-        var categories = await _database.GetCategoriesAsync();
+        var categories = await _database.GetAccountCategoriesAsync();
         Categories.Clear();
         foreach (var item in categories)
             Categories.Add(item.Name);
 
         _account = ItemId == 0
             ? new AccountEntry()
-            : await _database.GetAccountAsync(ItemId) ?? new AccountEntry();
+            : await _database.GetAccountEntryAsync(ItemId) ?? new AccountEntry();
 
         AccountTitle = _account.Title;
         Category = _account.Category;

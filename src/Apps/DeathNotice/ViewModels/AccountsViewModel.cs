@@ -80,7 +80,7 @@ public partial class AccountsViewModel : BaseViewModel
                 return;
 
             var grouped = new System.Collections.Generic.HashSet<string>(System.StringComparer.OrdinalIgnoreCase);
-            var categories = await _database.GetCategoriesAsync();
+            var categories = await _database.GetAccountCategoriesAsync();
             foreach (var category in categories)
             {
                 var items = accounts

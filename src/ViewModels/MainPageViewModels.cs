@@ -1,0 +1,24 @@
+using System.Collections;
+using DeathNotice.Data;
+
+namespace DeathNotice.ViewModels;
+
+/// <summary>The main tab's Check pane: the guide progress of the home page.</summary>
+public partial class CheckViewModel(AppDatabase database) : HomeViewModel(database);
+
+public static class MainPageViewModel
+{
+    public static bool IsSettingsNavText(string text) => text == "Настройки";
+}
+
+/// <summary>The Steps pane's list, and which pane a nav-strip tap returns to.</summary>
+public sealed class MessagesPageViewModel(StepsViewModel steps)
+{
+    public IEnumerable CurrentPageMessages => steps.Steps;
+
+    public static int GuidePaneIndexForCarouselRootViewModel(object? viewModel)
+        => viewModel is SettingsViewModel ? 2 : viewModel is CheckViewModel ? 1 : 0;
+
+    public static int GuidePaneIndexForOuterCarouselPosition(bool onProductionTab)
+        => onProductionTab ? Pages.MainPage.CurrentPane : 0;
+}
