@@ -10,12 +10,12 @@ public sealed class AccountEntry
     public int Id { get; set; }
 
     [MaxLength(200)]
-    public string Title { get; set; }
+    public string Title { get; set; } = "";
 
     [MaxLength(80)]
-    public string Category { get; set; }
+    public string Category { get; set; } = "";
 
-    public string WebsiteUrl { get; set; }
+    public string WebsiteUrl { get; set; } = "";
 
     public string UsernameEncrypted { get; set; }
 
@@ -23,7 +23,7 @@ public sealed class AccountEntry
 
     public string AccountNumberEncrypted { get; set; }
 
-    public string Notes { get; set; }
+    public string Notes { get; set; } = "";
 
     public int SortOrder { get; set; }
 
@@ -34,13 +34,13 @@ public sealed class AccountEntry
     public string UpdatedAt { get; set; }
 
     [Ignore]
-    public string Username { get; set; }
+    public string Username { get; set; } = "";
 
     [Ignore]
-    public string Password { get; set; }
+    public string Password { get; set; } = "";
 
     [Ignore]
-    public string AccountNumber { get; set; }
+    public string AccountNumber { get; set; } = "";
 
     public PlainAccount ToPlainAccount() => new(Username, Password, AccountNumber);
 }
