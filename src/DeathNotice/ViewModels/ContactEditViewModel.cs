@@ -161,7 +161,7 @@ public partial class ContactEditViewModel : BaseViewModel
 
         try
         {
-            await Launcher.OpenAsync(new Uri($"mailto:{Uri.EscapeDataString(address)}"));
+            await Launcher.OpenAsync(new Uri($"mailto:{address}"));
         }
         catch (Exception ex)
         {
