@@ -216,8 +216,6 @@ namespace Microsoft.Maui.Controls
     /// <summary>Anything with a place in the element tree.</summary>
     public class Element : BindableObject
     {
-        private readonly Dictionary<BindableProperty, string> _dynamic = new();
-
         public Element? Parent { get; private set; }
         public string? StyleId { get; set; }
 
@@ -235,8 +233,8 @@ namespace Microsoft.Maui.Controls
             foreach (var child in LogicalChildren) child.InheritContext(BindingContext);
         }
 
-        /// <summary>Keeps the key; the stand-in merges no resource dictionaries, so the default value stays.</summary>
-        public void SetDynamicResource(BindableProperty property, string key) => _dynamic[property] = key;
+        /// <summary>The stand-in merges no resource dictionaries: no key resolves, so the property keeps its value.</summary>
+        public void SetDynamicResource(BindableProperty property, string key) { }
     }
 
     public sealed class ElementCollection : ObservableCollection<IView>

@@ -95,7 +95,7 @@ namespace Microsoft.Maui.Hosting
                     Render(content, depth);
                     break;
                 case Layout layout:
-                    foreach (var child in layout.Children.OfType<View>().ToList()) Render(child, depth + (layout is HorizontalStackLayout ? 0 : 0));
+                    foreach (var child in layout.Children.OfType<View>().ToList()) Render(child, depth);
                     break;
             }
         }

@@ -161,7 +161,6 @@ namespace Microsoft.Maui.Devices
     public readonly record struct DeviceIdiom(string Name)
     {
         public static DeviceIdiom Desktop { get; } = new("Desktop");
-        public static DeviceIdiom Phone { get; } = new("Phone");
     }
 
     public interface IDeviceInfo

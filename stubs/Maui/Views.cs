@@ -47,9 +47,6 @@ namespace Microsoft.Maui.Controls
 
     public readonly record struct LayoutOptions(int Alignment)
     {
-        public static LayoutOptions Start => new(0);
-        public static LayoutOptions Center => new(1);
-        public static LayoutOptions End => new(2);
         public static LayoutOptions Fill => new(3);
     }
 
@@ -123,7 +120,6 @@ namespace Microsoft.Maui.Controls
         public Color? BackgroundColor { get => (Color?)GetValue(BackgroundColorProperty); set => SetValue(BackgroundColorProperty, value); }
         public bool IsVisible { get => (bool)GetValue(IsVisibleProperty)!; set => SetValue(IsVisibleProperty, value); }
         public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty)!; set => SetValue(IsEnabledProperty, value); }
-        public double WidthRequest { get; set; } = -1;
         public double HeightRequest { get; set; } = -1;
         public FlowDirection FlowDirection { get; set; }
     }
@@ -134,7 +130,6 @@ namespace Microsoft.Maui.Controls
     {
         public Thickness Margin { get; set; }
         public LayoutOptions HorizontalOptions { get; set; } = LayoutOptions.Fill;
-        public LayoutOptions VerticalOptions { get; set; } = LayoutOptions.Fill;
         public IList<GestureRecognizer> GestureRecognizers { get; } = new List<GestureRecognizer>();
     }
 
@@ -179,12 +174,6 @@ namespace Microsoft.Maui.Controls
     }
 
     public class ScrollView : ContentView { }
-
-    public class Border : ContentView
-    {
-        public Color? Stroke { get; set; }
-        public double StrokeThickness { get; set; }
-    }
 
     public class Label : View
     {
