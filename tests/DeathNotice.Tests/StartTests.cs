@@ -87,6 +87,35 @@ public class StartTests
         Assert.IsType<StepsViewModel>(MainPage.GetInnerCarouselCurrentChild());
     }
 
+    [Fact]
+    public async Task The_gate_resets_with_the_right_code_and_restores_from_the_cloud()
+    {
+        using var app = new AppHarness();
+        await app.CreateVaultAsync();
+        await app.Database.SaveAccountAsync(new Models.AccountEntry { Title = "Pension", Category = "Banking" });
+        await app.Get<Services.CloudBackupService>().UploadCurrentBackupAsync();
+        await app.Database.DeleteAccountEntryAsync((await app.Database.GetAccountsAsync()).Single().Id);
+        app.Get<Services.SessionService>().Lock();
+        var gate = app.Get<GateViewModel>();
+        await gate.PrepareCommand.ExecuteAsync(null);
+        Assert.True(gate.CanRestoreFromCloud);
+        gate.UnlockCode = AppHarness.Code;
+        await gate.RestoreFromCloudCommand.ExecuteAsync(null);
+        Assert.IsType<MainPage>(Current);
+        Assert.Single(await app.Database.GetAccountsAsync());
+
+        gate.ShowResetWarningCommand.Execute(null);
+        gate.UnlockCode = "0000";
+        await gate.ConfirmResetCommand.ExecuteAsync(null);
+        Assert.Equal("Incorrect code.", gate.ErrorMessage);
+        gate.UnlockCode = AppHarness.Code;
+        await gate.ConfirmResetCommand.ExecuteAsync(null);
+        Assert.IsType<SetupWizardPage>(Current);
+        Assert.Empty(await app.Database.GetAccountsAsync());
+        Assert.False(await app.Get<Services.VaultService>().CodeAlreadyExistsAsync());
+        Assert.Equal(4, (await app.Database.GetGuideStepsAsync("en")).Count);
+    }
+
     internal static View FindButton(Element root, string text)
         => Find(root).OfType<Button>().First(b => b.Text == text);
 
