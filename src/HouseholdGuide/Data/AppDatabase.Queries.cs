@@ -327,8 +327,12 @@ public sealed partial class AppDatabase
         await Connection.DeleteAllAsync<PersonContact>();
         await Connection.DeleteAllAsync<OnboardingProgress>();
         await ImportCsvSeedAsync();
-        await Connection.InsertAllAsync(AccountCategories.Defaults.Select((name, i) => new AccountCategory { Name = name, SortOrder = i, IsDefault = true }));
+        await InsertDefaultAccountCategoriesAsync();
     }
+
+    /// <summary>The default account categories a new database starts with.</summary>
+    private Task InsertDefaultAccountCategoriesAsync()
+        => Connection.InsertAllAsync(AccountCategories.Defaults.Select((name, i) => new AccountCategory { Name = name, SortOrder = i, IsDefault = true }));
 
     /// <summary>Writes a consistent copy of the live database to <paramref name="path"/>.</summary>
     public async Task CopyToAsync(string path)

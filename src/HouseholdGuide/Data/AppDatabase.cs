@@ -71,7 +71,7 @@ public sealed partial class AppDatabase
             }
             if (await Connection.Table<AccountCategory>().CountAsync() == 0)
             {
-                await Connection.InsertAllAsync(AccountCategories.Defaults.Select((name, i) => new AccountCategory { Name = name, SortOrder = i, IsDefault = true }));
+                await InsertDefaultAccountCategoriesAsync();
             }
 
             _initialized = true;
