@@ -277,14 +277,21 @@ public sealed partial class AppDatabase
 
     public async Task<bool> HasAnyDocumentListingAsync(IEnumerable<string> categories)
     {
-        var sections = (await Connection.Table<Category>().ToListAsync()).Where(c => categories.Contains(c.Name, StringComparer.OrdinalIgnoreCase)).Select(c => c.Id).ToHashSet();
+        var sections = await SectionIdsAsync(categories);
         return (await LoadGuideDocumentsAsync()).Any(d => sections.Contains(d.CategoryId));
     }
 
     public async Task<bool> HasAnyContactListingAsync(IEnumerable<string> categories)
     {
-        var sections = (await Connection.Table<Category>().ToListAsync()).Where(c => categories.Contains(c.Name, StringComparer.OrdinalIgnoreCase)).Select(c => c.Id).ToHashSet();
+        var sections = await SectionIdsAsync(categories);
         return (await Connection.Table<PersonLink>().ToListAsync()).Any(l => l.Active && sections.Contains(l.CategoryId));
+    }
+
+    /// <summary>Ids of the guide sections (categories.csv) with the given names.</summary>
+    private async Task<HashSet<int>> SectionIdsAsync(IEnumerable<string> names)
+    {
+        await InitializeAsync();
+        return (await Connection.Table<Category>().ToListAsync()).Where(c => names.Contains(c.Name, StringComparer.OrdinalIgnoreCase)).Select(c => c.Id).ToHashSet();
     }
 
     public async Task<int> GetTotalTableCountAsync()
