@@ -3,6 +3,8 @@
 //   N          tap control N (a button, a link, a check box)     N=text   type into field N / pick in list N
 //   text       tap the button with that text                      back     go back        quit   stop
 // A waiting alert is shown instead of the page; its answer is the next line (OK / yes / no / the text).
+// The host's thread is the app's main thread (MainLoop): what the app posts to it runs while the host waits.
+using System.Collections.Concurrent;
 using Microsoft.Maui.Controls;
 
 namespace Microsoft.Maui.Hosting
@@ -11,7 +13,11 @@ namespace Microsoft.Maui.Hosting
     {
         private readonly List<View> _controls = [];
 
-        public static void Run(MauiApp app) => new ConsoleHost(Console.In, Console.Out).Run(app.Start());
+        public static void Run(MauiApp app)
+        {
+            MainLoop.Enter();
+            new ConsoleHost(Console.In, Console.Out).Run(app.Start());
+        }
 
         public void Run(Application app)
         {
@@ -139,13 +145,42 @@ namespace Microsoft.Maui.Hosting
             return Task.CompletedTask;
         }
 
-        /// <summary>Lets what a tap started run until it ends, asks something, or has been going a while.</summary>
+        /// <summary>Runs what the app posts until the tap's task has ended and nothing came for a while, a dialog waits, or 15 s passed.</summary>
         private static void Settle(Task task)
         {
             var until = DateTime.UtcNow.AddSeconds(15);
-            while (!task.IsCompleted && DialogRequest.Pending is null && DateTime.UtcNow < until) Thread.Sleep(20);
-            Thread.Sleep(150);
+            var quietSince = DateTime.UtcNow;
+            while (DialogRequest.Pending is null && DateTime.UtcNow < until)
+            {
+                if (MainLoop.Running!.RunOne(20)) quietSince = DateTime.UtcNow;
+                else if (task.IsCompleted && DateTime.UtcNow - quietSince > TimeSpan.FromMilliseconds(300)) break;
+            }
             if (task.IsFaulted) Console.WriteLine("  !! " + task.Exception!.GetBaseException().Message);
+        }
+    }
+
+    /// <summary>The host's thread as the app's main thread, like MAUI's: the app's awaits come back to it.</summary>
+    internal sealed class MainLoop : SynchronizationContext
+    {
+        private readonly BlockingCollection<(SendOrPostCallback Work, object? State)> _queue = new();
+
+        /// <summary>The loop of the running host; null without one (the tests), where work runs where it is.</summary>
+        public static MainLoop? Running { get; private set; }
+
+        public static void Enter()
+        {
+            Running = new MainLoop();
+            SetSynchronizationContext(Running);
+        }
+
+        public override void Post(SendOrPostCallback d, object? state) => _queue.Add((d, state));
+
+        /// <summary>Runs one piece of posted work, waiting for it at most timeoutMs.</summary>
+        public bool RunOne(int timeoutMs)
+        {
+            if (!_queue.TryTake(out var item, timeoutMs)) return false;
+            item.Work(item.State);
+            return true;
         }
     }
 }

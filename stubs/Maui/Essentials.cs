@@ -105,11 +105,23 @@ namespace Microsoft.Maui.ApplicationModel
         }
     }
 
+    /// <summary>Posts to the console host's main loop while it runs; without a host the work runs where it is.</summary>
     public static class MainThread
     {
-        public static void BeginInvokeOnMainThread(Action action) => action();
-        public static Task InvokeOnMainThreadAsync(Func<Task> work) => work();
-        public static Task<T> InvokeOnMainThreadAsync<T>(Func<Task<T>> work) => work();
+        public static void BeginInvokeOnMainThread(Action action)
+        {
+            if (Hosting.MainLoop.Running is { } loop) loop.Post(_ => action(), null); else action();
+        }
+
+        public static Task InvokeOnMainThreadAsync(Func<Task> work) => InvokeOnMainThreadAsync(async () => { await work(); return true; });
+
+        public static Task<T> InvokeOnMainThreadAsync<T>(Func<Task<T>> work)
+        {
+            if (Hosting.MainLoop.Running is not { } loop) return work();
+            var done = new TaskCompletionSource<Task<T>>();
+            loop.Post(_ => done.SetResult(work()), null);
+            return done.Task.Unwrap();
+        }
     }
 }
 

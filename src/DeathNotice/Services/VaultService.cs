@@ -87,7 +87,7 @@ public sealed class VaultService
         }
     }
 
-    public bool ValidateUnlockCode(string code) => VerifyAsync(code).GetAwaiter().GetResult();
+    public bool ValidateUnlockCode(string code) => Task.Run(() => VerifyAsync(code)).GetAwaiter().GetResult();
 
     /// <summary>Checks the new code and its confirmation, then re-wraps the same data key under the new code.</summary>
     public async Task ChangeUnlockCodeAsync(string newCode, string confirmCode, string hint)
@@ -105,7 +105,7 @@ public sealed class VaultService
             await _database.SetSettingAsync(key, null);
     }
 
-    public void ClearStoredCode() => ClearCodeAsync().GetAwaiter().GetResult();
+    public void ClearStoredCode() => Task.Run(ClearCodeAsync).GetAwaiter().GetResult();
 
     /// <summary>The code's verifier lives only in the database, which a restore has just replaced: nothing else holds it.</summary>
     public void PurgeUnlockHashFile()
