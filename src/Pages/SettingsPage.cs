@@ -25,7 +25,7 @@ public sealed class SettingsPage : ContentPage
                 new Button { Command = vm.ToggleEditingLockCommand }.With(b => b.SetBinding(Button.TextProperty, nameof(vm.EditingLockButtonText))),
                 new Picker { Title = "Phone region", ItemsSource = vm.PhoneRegionNames.ToList() }.With(p => p.SetBinding(Picker.SelectedItemProperty, nameof(vm.SelectedPhoneRegionName))),
                 PageParts.Heading("Backups"),
-                PageParts.Text(nameof(vm.InstallIdText)),
+                PageParts.Field("Install ID", nameof(vm.InstallIdText)),
                 new Label { Text = vm.InstallIdHelpText, FontSize = 12 },
                 PageParts.Action("Copy install ID", vm.CopyInstallIdCommand),
                 PageParts.Text(nameof(vm.CloudStatusText)),

@@ -137,6 +137,10 @@ public partial class SetupWizardViewModel : BaseViewModel
                 return;
             }
 
+            var settings = await _database.GetSettingsAsync();
+            (settings.RecipientName, settings.AuthorName) = (RecipientName.Trim(), AuthorName.Trim());
+            await _database.SaveSettingsAsync(settings);
+
             Step = EmailStep;
             return;
         }

@@ -139,7 +139,19 @@ namespace Microsoft.Maui.Controls
         public Window() { }
         public Window(Page page) => Page = page;
 
-        public Page? Page { get; set; }
+        private Page? _page;
+
+        /// <summary>A page set on an open window appears at once.</summary>
+        public Page? Page
+        {
+            get => _page;
+            set
+            {
+                _page = value;
+                if (Application.Current?.Windows.Contains(this) == true) value?.CurrentPageAppearing();
+            }
+        }
+
         public string? Title { get; set; }
         public double Width { get; set; }
         public double Height { get; set; }

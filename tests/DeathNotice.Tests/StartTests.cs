@@ -88,21 +88,37 @@ public class StartTests
     }
 
     [Fact]
-    public async Task The_gate_resets_with_the_right_code_and_restores_from_the_cloud()
+    public async Task The_gate_restores_another_installs_backup_with_its_code_and_resets_to_a_new_code()
     {
+        string cloud, installId;
+        using (var first = new AppHarness())
+        {
+            await first.CreateVaultAsync();
+            await first.Database.SaveAccountAsync(new Models.AccountEntry { Title = "Pension", Category = "Banking", Password = "pw" });
+            await first.Get<Services.CloudBackupService>().UploadCurrentBackupAsync();
+            (cloud, installId) = (Path.Combine(first.DataDir, "cloud"), await Services.AppInstallIdService.GetInstallIdAsync());
+        }
         using var app = new AppHarness();
-        await app.CreateVaultAsync();
-        await app.Database.SaveAccountAsync(new Models.AccountEntry { Title = "Pension", Category = "Banking" });
-        await app.Get<Services.CloudBackupService>().UploadCurrentBackupAsync();
-        await app.Database.DeleteAccountEntryAsync((await app.Database.GetAccountsAsync()).Single().Id);
+        app.Get<Services.AppSettings>().CloudFolder = cloud;
+        await app.CreateVaultAsync("1212");
+        var settings = app.Get<SettingsViewModel>();
+        await settings.RefreshCommand.ExecuteAsync(null);
+        Assert.Equal("No cloud backup yet.", settings.CloudStatusText);
+        settings.InstallIdText = installId;
+        await AppHarness.Until(() => settings.CloudStatusText.StartsWith("Cloud backup found"));
+
         app.Get<Services.SessionService>().Lock();
         var gate = app.Get<GateViewModel>();
         await gate.PrepareCommand.ExecuteAsync(null);
         Assert.True(gate.CanRestoreFromCloud);
+        gate.UnlockCode = "1212";
+        await gate.RestoreFromCloudCommand.ExecuteAsync(null);
+        Assert.Equal("The cloud backup was made under a different unlock code.", gate.ErrorMessage);
+        await app.Get<Services.VaultService>().ChangeUnlockCodeAsync(AppHarness.Code, null);
         gate.UnlockCode = AppHarness.Code;
         await gate.RestoreFromCloudCommand.ExecuteAsync(null);
         Assert.IsType<MainPage>(Current);
-        Assert.Single(await app.Database.GetAccountsAsync());
+        Assert.Equal("pw", (await app.Database.GetAccountsAsync()).Single().Password);
 
         gate.ShowResetWarningCommand.Execute(null);
         gate.UnlockCode = "0000";
@@ -110,10 +126,14 @@ public class StartTests
         Assert.Equal("Incorrect code.", gate.ErrorMessage);
         gate.UnlockCode = AppHarness.Code;
         await gate.ConfirmResetCommand.ExecuteAsync(null);
-        Assert.IsType<SetupWizardPage>(Current);
+        Assert.True(((GateViewModel)Assert.IsType<GatePage>(Current).BindingContext!).IsSetupMode);
         Assert.Empty(await app.Database.GetAccountsAsync());
         Assert.False(await app.Get<Services.VaultService>().CodeAlreadyExistsAsync());
         Assert.Equal(4, (await app.Database.GetGuideStepsAsync("en")).Count);
+        await app.CreateVaultAsync("2222");
+        Assert.IsType<SetupWizardPage>(Current);
+        await app.Database.SaveAccountAsync(new Models.AccountEntry { Title = "Gas", Category = "Bills", Password = "gas-pw" });
+        Assert.Equal("gas-pw", (await app.Database.GetAccountsAsync()).Single().Password);
     }
 
     internal static View FindButton(Element root, string text)

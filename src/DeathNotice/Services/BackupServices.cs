@@ -47,13 +47,14 @@ public sealed record CloudRestoreResult(string MessageKey, DateTime? BackupUpdat
 
 /// <summary>
 /// One encrypted backup of the database per install ID, in the cloud folder the settings name: a header line
-/// (app version, time, a key check) and the database sealed with the vault's data key. No server.
+/// (app version, time, a key check, the vault's salt and code-wrapped data key) and the database sealed with
+/// the vault's data key, so the unlock code opens it on any install. No server.
 /// </summary>
 public sealed class CloudBackupService(AppDatabase database, SessionService session, VaultCryptoService crypto, AppSettings settings)
 {
     private static readonly byte[] KeyCheckText = Encoding.UTF8.GetBytes("DEATHNOTICE");
 
-    private sealed record Header(string AppVersion, DateTime UpdatedAtUtc, string KeyCheck);
+    private sealed record Header(string AppVersion, DateTime UpdatedAtUtc, string KeyCheck, string? Salt, string? WrappedDataKey);
 
     private async Task<string> BackupPathAsync()
         => Path.Combine(settings.CloudFolder, await AppInstallIdService.GetInstallIdAsync() + ".backup");
@@ -73,7 +74,8 @@ public sealed class CloudBackupService(AppDatabase database, SessionService sess
         try
         {
             await database.CopyToAsync(temp);
-            var header = new Header(App.DisplayVersion, DateTime.UtcNow, Convert.ToBase64String(crypto.Seal(session.DataKey, KeyCheckText)));
+            var header = new Header(App.DisplayVersion, DateTime.UtcNow, Convert.ToBase64String(crypto.Seal(session.DataKey, KeyCheckText)),
+                await database.GetSettingAsync(VaultSettingsKeys.UnlockCodeSalt), await database.GetSettingAsync(VaultSettingsKeys.UnlockCodeWrappedDataKey));
             var path = await BackupPathAsync();
             Directory.CreateDirectory(settings.CloudFolder);
             await File.WriteAllTextAsync(path, JsonSerializer.Serialize(header) + "\n" + Convert.ToBase64String(crypto.Seal(session.DataKey, await File.ReadAllBytesAsync(temp))));
@@ -90,7 +92,7 @@ public sealed class CloudBackupService(AppDatabase database, SessionService sess
         var path = await BackupPathAsync();
         if (!File.Exists(path)) return new CloudBackupCheck(false, false, null, null);
         var header = JsonSerializer.Deserialize<Header>(File.ReadLines(path).First())!;
-        return new CloudBackupCheck(true, Opens(header.KeyCheck) is not null, header.AppVersion, header.UpdatedAtUtc);
+        return new CloudBackupCheck(true, Opens(header.KeyCheck, SessionKey) is not null, header.AppVersion, header.UpdatedAtUtc);
     }
 
     public async Task<CloudRestoreResult> RestoreAsync()
@@ -100,18 +102,21 @@ public sealed class CloudBackupService(AppDatabase database, SessionService sess
         return new CloudRestoreResult("Message_CloudRestored", (await CheckAsync()).UpdatedAtUtc);
     }
 
-    public async Task<CloudBackupStatus> RestoreLatestBackupAsync()
+    /// <summary>Restores with the session's data key, or with the data key that <paramref name="unlockCode"/> unwraps from the header.</summary>
+    public async Task<CloudBackupStatus> RestoreLatestBackupAsync(string? unlockCode = null)
     {
         var path = await BackupPathAsync();
         if (!File.Exists(path)) return new CloudBackupStatus { Summary = "No cloud backup was found for this install." };
         var lines = await File.ReadAllLinesAsync(path);
-        var data = Opens(lines.Length > 1 ? lines[1] : "");
+        var key = unlockCode is null ? SessionKey : DataKeyOf(JsonSerializer.Deserialize<Header>(lines[0])!, unlockCode);
+        var data = Opens(lines.Length > 1 ? lines[1] : "", key);
         if (data is null) return new CloudBackupStatus { Summary = "The cloud backup was made under a different unlock code." };
         var temp = Path.GetTempFileName();
         try
         {
             await File.WriteAllBytesAsync(temp, data);
             await database.ReplaceWithAsync(temp);
+            session.Unlock(key!);
             return new CloudBackupStatus { Succeeded = true, Summary = "restored" };
         }
         finally
@@ -120,10 +125,17 @@ public sealed class CloudBackupService(AppDatabase database, SessionService sess
         }
     }
 
-    private byte[]? Opens(string sealedBase64)
+    private byte[]? SessionKey => session.IsUnlocked ? session.DataKey : null;
+
+    /// <summary>The backup's data key, unwrapped with the key the code derives from the backup's salt.</summary>
+    private byte[]? DataKeyOf(Header header, string unlockCode)
+        => header.Salt is null || header.WrappedDataKey is null ? null
+            : Opens(header.WrappedDataKey, crypto.DeriveKey(unlockCode, Convert.FromBase64String(header.Salt)));
+
+    private byte[]? Opens(string sealedBase64, byte[]? key)
     {
-        if (!session.IsUnlocked || sealedBase64.Length == 0) return null;
-        try { return crypto.Open(session.DataKey, Convert.FromBase64String(sealedBase64)); }
+        if (key is null || sealedBase64.Length == 0) return null;
+        try { return crypto.Open(key, Convert.FromBase64String(sealedBase64)); }
         catch (Exception ex) when (ex is CryptographicException or FormatException) { return null; }
     }
 }

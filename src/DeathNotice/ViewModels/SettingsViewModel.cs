@@ -77,6 +77,7 @@ public partial class SettingsViewModel : BaseViewModel
 
     partial void OnSelectedPhoneRegionNameChanged(string value)
     {
+        if (_loadingSettings) return;
         var region = PhoneRegions.All.FirstOrDefault(r =>
             string.Equals(_localization.GetPhoneRegionName(r.Code), value, StringComparison.OrdinalIgnoreCase))
             ?? PhoneRegions.UnitedStatesRegion;
@@ -90,6 +91,19 @@ public partial class SettingsViewModel : BaseViewModel
     [ObservableProperty] private string installIdText = string.Empty;
     [ObservableProperty] private bool hasRemoteBackup;
     [ObservableProperty] private string cloudStatusText = string.Empty;
+
+    /// <summary>An install ID typed over the shown one names the cloud backup from then on.</summary>
+    partial void OnInstallIdTextChanged(string value)
+    {
+        if (!_loadingSettings && !string.IsNullOrWhiteSpace(value))
+            _ = UseInstallIdAsync(value.Trim());
+    }
+
+    private async Task UseInstallIdAsync(string installId)
+    {
+        await SecureStorage.Default.SetAsync(AppInstallIdService.KeyInstallId, installId);
+        await RefreshCloudStatusAsync();
+    }
 
     [RelayCommand]
     private async Task RefreshAsync()
@@ -288,12 +302,16 @@ public partial class SettingsViewModel : BaseViewModel
 
     private void ApplySettings(GuideSettings settings)
     {
+        _loadingSettings = true;
         RecipientName = settings.RecipientName;
         AuthorName = settings.AuthorName;
         WelcomeTitle = settings.WelcomeTitle;
         WelcomeMessage = settings.WelcomeMessage;
         EditingLocked = _session.EditingLocked;
+        UnlockHint = settings.UnlockHint;
+        SelectedPhoneRegionName = _localization.GetPhoneRegionName(settings.PhoneRegionCode ?? PhoneRegions.DefaultCode);
         InstallIdText = AppInstallIdService.GetInstallIdAsync().GetAwaiter().GetResult();
+        _loadingSettings = false;
     }
 
     private void RefreshCloudStatusDisplay() => _ = RefreshCloudStatusAsync();

@@ -308,7 +308,10 @@ public sealed partial class AppDatabase
     {
         await InitializeAsync();
         var json = await GetSettingAsync(GuideSettingsKey);
-        return json is null ? new GuideSettings() : JsonSerializer.Deserialize<GuideSettings>(json) ?? new GuideSettings();
+        var settings = json is null ? new GuideSettings() : JsonSerializer.Deserialize<GuideSettings>(json) ?? new GuideSettings();
+        settings.PhoneRegionCode = await GetSettingAsync(AppSettings.PhoneCountryCode);
+        settings.UnlockHint = await GetSettingAsync(VaultSettingsKeys.UnlockCodeHint) ?? "";
+        return settings;
     }
 
     public async Task SaveSettingsAsync(GuideSettings settings)

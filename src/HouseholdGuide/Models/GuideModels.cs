@@ -1,3 +1,4 @@
+using System.Text.Json.Serialization;
 using SQLite;
 
 namespace DeathNotice.Models;
@@ -144,6 +145,11 @@ public sealed class GuideSettings
     public string WelcomeTitle { get; set; } = "";
 
     public string WelcomeMessage { get; set; } = "";
+
+    /// <summary>The phone region and unlock hint kept under their own keys, read with the settings.</summary>
+    [JsonIgnore] public string? PhoneRegionCode { get; set; }
+
+    [JsonIgnore] public string UnlockHint { get; set; } = "";
 }
 
 public sealed class ApplicationSetting

@@ -199,7 +199,7 @@ namespace DeathNotice.ViewModels {
                 this._session.StopSession();
                 this.IsResetWarningVisible = false;
                 await SecureStorage.Default.SetAsync(AppConstants.ResetNoticeKey, $"{backupInfo} No cloud backup files were changed.");
-                ShowSetupWizard();
+                ResetAppShell();
             }
             catch (Exception ex) {
                 LogService.LogException("ResetDatabaseSafelyAsync", ex);
@@ -253,7 +253,7 @@ namespace DeathNotice.ViewModels {
                 return;
             }
 
-            CloudBackupStatus status = await this._cloud.RestoreLatestBackupAsync();
+            CloudBackupStatus status = await this._cloud.RestoreLatestBackupAsync(this.UnlockCode);
             if (!status.Succeeded) {
                 this.ErrorMessage = status.Summary;
                 return;
