@@ -99,6 +99,17 @@ public sealed class AccountDetailPage : ContentPage
     {
         set => ((AccountDetailViewModel)BindingContext).ItemId = int.TryParse(value, out var id) ? id : 0;
     }
+
+    /// <summary>Coming back from the editor shows the account as saved.</summary>
+    protected override void OnAppearing()
+    {
+        base.OnAppearing();
+        if (_appeared && BindingContext is AccountDetailViewModel vm)
+            _ = vm.LoadAsync(vm.ItemId);
+        _appeared = true;
+    }
+
+    private bool _appeared;
 }
 
 public sealed class CategoriesPage : ContentPage

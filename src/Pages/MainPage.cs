@@ -29,7 +29,7 @@ public sealed class MainPage : ContentPage
         SettingsViewModel = settings;
         _panes =
         [
-            TakeContent(new StepsPage()),
+            TakeContent(new StepsPage(inPageNav: false)),
             HomePage.BuildContent(check),
             TakeContent(new SettingsPage(settings)),
         ];

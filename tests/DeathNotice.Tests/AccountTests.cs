@@ -81,6 +81,13 @@ public class AccountTests
         Assert.Equal("jdoe", await Clipboard.Default.GetTextAsync());
         await AppHarness.Answering(() => vm.OpenWebsiteCommand.ExecuteAsync(null));
         Assert.Contains("would open https://bank.example.com/", HostScreen.Reports);
+        await vm.EditCommand.ExecuteAsync(null);
+        var edit = (AccountEditViewModel)app.Shell.CurrentPage!.BindingContext!;
+        await AppHarness.Until(() => edit.Password == "pw");
+        (edit.AccountTitle, edit.Password) = ("Savings", "new-pw");
+        await edit.SaveCommand.ExecuteAsync(null);
+        Assert.Same(vm, app.Shell.CurrentPage!.BindingContext);
+        await AppHarness.Until(() => vm.AccountTitle == "Savings" && vm.Password == "new-pw");
         await AppHarness.Answering(() => vm.DeleteCommand.ExecuteAsync(null), "yes");
         Assert.Empty(await app.Database.GetAccountsAsync());
     }

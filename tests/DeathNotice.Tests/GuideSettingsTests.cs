@@ -1,3 +1,4 @@
+using DeathNotice.Controls;
 using DeathNotice.Models;
 using DeathNotice.Pages;
 using DeathNotice.Services;
@@ -32,7 +33,7 @@ public class GuideSettingsTests
     }
 
     [Fact]
-    public async Task A_step_links_an_account_or_a_contact_and_says_when_there_is_nothing_to_link()
+    public async Task A_step_links_an_account_and_a_contact_shown_as_links_to_their_pages_or_says_there_is_nothing_to_link()
     {
         using var app = new AppHarness();
         await app.CreateVaultAsync();
@@ -54,6 +55,18 @@ public class GuideSettingsTests
         await vm.SaveCommand.ExecuteAsync(null);
         var body = (await app.Database.GetStepAsync(2)).Body;
         Assert.EndsWith($"[[account:{vm.Accounts[0].Id}]]\r\n[[contact:{vm.Contacts[0].Id}]]", body);
+
+        var view = new StepBodyView { Body = body + " [[account:999]]" };
+        var labels = ((Layout)view.Content!).Children.Cast<Label>().ToList();
+        await AppHarness.Until(() => labels.Count(l => l.GestureRecognizers.Count > 0 && l.IsVisible) == 3);
+        var links = labels.Where(l => l.IsVisible && l.GestureRecognizers.Count > 0).ToList();
+        Assert.Equal(["https://example.com/bereavement.", "Savings", "Jane"], links.Select(l => l.Text));
+        Assert.DoesNotContain(labels, l => l.IsVisible && (l.Text ?? "").Contains("[["));
+        links[1].GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(links[1]);
+        Assert.Equal(vm.Accounts[0].Id, ((AccountDetailViewModel)Assert.IsType<AccountDetailPage>(app.Shell.CurrentPage).BindingContext!).ItemId);
+        links[2].GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(links[2]);
+        var contact = (ContactEditViewModel)Assert.IsType<ContactEditPage>(app.Shell.CurrentPage).BindingContext!;
+        await AppHarness.Until(() => contact.PersonName == "Jane");
     }
 
     [Fact]
@@ -104,11 +117,14 @@ public class GuideSettingsTests
         (vm.NewUnlockCode, vm.ConfirmUnlockCode) = ("5555", "5556");
         var refused = await AppHarness.Answering(() => vm.ChangeUnlockCodeCommand.ExecuteAsync(null), "OK");
         Assert.Equal("The new codes do not match.", refused[0].Message);
-        vm.ConfirmUnlockCode = "5555";
+        (vm.ConfirmUnlockCode, vm.UnlockHint) = ("5555", "my birthday");
         await AppHarness.Answering(() => vm.ChangeUnlockCodeCommand.ExecuteAsync(null), "OK");
         Assert.True(await app.Get<VaultService>().VerifyAsync("5555"));
         vm.SelectedPhoneRegionName = "Canada";
         await AppHarness.Until(() => app.Database.GetSettingAsync(AppSettings.PhoneCountryCode).Result == "CA");
+        var reloaded = app.Get<SettingsViewModel>();
+        await reloaded.RefreshCommand.ExecuteAsync(null);
+        Assert.Equal(("Canada", "my birthday"), (reloaded.SelectedPhoneRegionName, reloaded.UnlockHint));
         await AppHarness.Answering(() => vm.CopyInstallIdCommand.ExecuteAsync(null), "OK");
         Assert.Equal(vm.InstallIdText, await Clipboard.Default.GetTextAsync());
         Assert.Equal(32, vm.InstallIdText.Length);

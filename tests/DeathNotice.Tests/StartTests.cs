@@ -46,6 +46,9 @@ public class StartTests
         Assert.Equal("bank-pw", accounts.Single(a => a.Category == "Banking").Password);
         Assert.Equal("W-77", accounts.Single(a => a.Category == "Bills").AccountNumber);
         Assert.Equal("true", await app.Database.GetSettingAsync(Services.VaultSettingsKeys.SetupComplete));
+        var settings = app.Get<SettingsViewModel>();
+        await settings.RefreshCommand.ExecuteAsync(null);
+        Assert.Equal(("Jane", "Alex"), (settings.RecipientName, settings.AuthorName));
 
         await ((Button)FindButton(Current, "Continue")).SendClicked();
         Assert.IsType<MainPage>(Current);
@@ -85,6 +88,10 @@ public class StartTests
         await ((Button)FindButton(Current, "Шаги")).SendClicked();
         Assert.IsType<MainPage>(Current);
         Assert.IsType<StepsViewModel>(MainPage.GetInnerCarouselCurrentChild());
+        Assert.Single(Find(Current).OfType<Button>(), b => b.Text == "Main Menu");
+        await Shell.Current.GoToAsync("//GuideView");
+        await ((Button)FindButton(Assert.IsType<StepsPage>(Current), "Main Menu")).SendClicked();
+        Assert.IsType<HomePage>(Current);
     }
 
     [Fact]

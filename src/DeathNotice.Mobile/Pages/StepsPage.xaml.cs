@@ -7,8 +7,15 @@ namespace DeathNotice.Pages;
 
 public partial class StepsPage : ContentPage
 {
-    public StepsPage()
+    public StepsPage() : this(inPageNav: true)
     {
+    }
+
+    /// <summary>The GuideView page brings its in-page bar; the main page's Steps pane has the main page's.</summary>
+    internal StepsPage(bool inPageNav)
+    {
+        if (inPageNav)
+            DesktopShell.AttachInPageNav(this);
         InitializeComponent();
         var viewModel = App.Services.GetRequiredService<StepsViewModel>();
         BindingContext = viewModel;

@@ -4,6 +4,9 @@ using Microsoft.Maui;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
+using DeathNotice.Data;
+using DeathNotice.Pages;
+using DeathNotice.Services;
 
 namespace DeathNotice.Controls;
 
@@ -60,7 +63,7 @@ public partial class StepBodyView : ContentView
         }
 
         var matches = Regex.Matches(body, @"https?://[^\s]+");
-        if (matches.Count == 0)
+        if (matches.Count == 0 && StepLinkMarkup.Parse(body).All(s => s.Kind is null))
         {
             BodyLabel = new Label
             {
@@ -77,12 +80,7 @@ public partial class StepBodyView : ContentView
         {
             if (match.Index > lastIndex)
             {
-                LinkRow.Children.Add(new Label
-                {
-                    Text = body[lastIndex..match.Index],
-                    FontSize = 15,
-                    TextColor = Color.FromArgb("#1F2937")
-                });
+                AddText(body[lastIndex..match.Index], linksEnabled);
             }
 
             if (linksEnabled)
@@ -115,12 +113,50 @@ public partial class StepBodyView : ContentView
 
         if (lastIndex < body.Length)
         {
-            LinkRow.Children.Add(new Label
-            {
-                Text = body[lastIndex..],
-                FontSize = 15,
-                TextColor = Color.FromArgb("#1F2937")
-            });
+            AddText(body[lastIndex..], linksEnabled);
         }
+    }
+
+    /// <summary>Plain text whose account and contact tokens show as links named by their record, never as token text.</summary>
+    private void AddText(string text, bool linksEnabled)
+    {
+        foreach (var segment in StepLinkMarkup.Parse(text))
+        {
+            if (segment.Kind is not { } kind)
+            {
+                LinkRow.Children.Add(new Label
+                {
+                    Text = segment.Text,
+                    FontSize = 15,
+                    TextColor = Color.FromArgb("#1F2937")
+                });
+                continue;
+            }
+
+            var link = new Label
+            {
+                IsVisible = false,
+                TextColor = Color.FromArgb("#1769E0"),
+                TextDecorations = TextDecorations.Underline
+            };
+            if (linksEnabled)
+            {
+                var route = kind == StepLinkKind.Account ? $"accountdetail?itemId={segment.Id}" : $"{nameof(ContactEditPage)}?id={segment.Id}";
+                var tap = new TapGestureRecognizer();
+                tap.Tapped += async (sender, e) =>
+                    await Shell.Current.GoToAsync(route);
+                link.GestureRecognizers.Add(tap);
+            }
+            LinkRow.Children.Add(link);
+            _ = NameLinkAsync(link, kind, segment.Id!.Value);
+        }
+    }
+
+    /// <summary>Names a link by the account's title or the contact's name; a link whose record is gone stays hidden.</summary>
+    private static async Task NameLinkAsync(Label link, StepLinkKind kind, int id)
+    {
+        var database = App.Services.GetRequiredService<AppDatabase>();
+        link.Text = kind == StepLinkKind.Account ? (await database.GetAccountEntryAsync(id))?.Title : (await database.GetContactAsync(id))?.Name;
+        link.IsVisible = !string.IsNullOrEmpty(link.Text);
     }
 }

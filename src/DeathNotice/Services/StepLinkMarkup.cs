@@ -27,4 +27,22 @@ public static class StepLinkMarkup
     private static readonly Regex Token = new(
         @"\[\[(account|contact):(\d+)\]\]",
         RegexOptions.Compiled | RegexOptions.CultureInvariant | RegexOptions.IgnoreCase);
+
+    /// <summary>Splits a body into its plain runs and its links, in order; a link keeps its token as Text.</summary>
+    public static IReadOnlyList<StepLinkSegment> Parse(string body)
+    {
+        var segments = new List<StepLinkSegment>();
+        var last = 0;
+        foreach (Match match in Token.Matches(body))
+        {
+            if (match.Index > last)
+                segments.Add(new StepLinkSegment(body[last..match.Index], null, null));
+            var kind = string.Equals(match.Groups[1].Value, AccountKind, StringComparison.OrdinalIgnoreCase) ? StepLinkKind.Account : StepLinkKind.Contact;
+            segments.Add(new StepLinkSegment(match.Value, kind, int.TryParse(match.Groups[2].Value, out var id) ? id : 0));
+            last = match.Index + match.Length;
+        }
+        if (last < body.Length)
+            segments.Add(new StepLinkSegment(body[last..], null, null));
+        return segments;
+    }
 }

@@ -48,7 +48,7 @@ public partial class AccountDetailViewModel : BaseViewModel
         OnPropertyChanged(nameof(PasswordToggleText));
     }
 
-    private async Task LoadAsync(int id)
+    public async Task LoadAsync(int id)
     {
         await RunBusyAsync(async () =>
         {
