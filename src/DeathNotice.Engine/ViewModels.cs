@@ -26,7 +26,11 @@ public partial class StepsViewModel : BaseViewModel
     }
 
     [RelayCommand]
-    private async Task RefreshAsync() => Steps.ReplaceWith(await _database.GetUserGuideStepsAsync(GuideUserConstants.StepUserId));
+    private async Task RefreshAsync()
+    {
+        CanEdit = await _session.HasEditAccessAsync();
+        Steps.ReplaceWith(await _database.GetUserGuideStepsAsync(GuideUserConstants.StepUserId));
+    }
 
     [RelayCommand]
     private async Task PersistAsync(GuideStep? step)

@@ -30,6 +30,7 @@ public class DocumentViewPage : ContentPage
             Content = PageParts.Stack(
                 PageParts.Text(nameof(vm.Kind), 12),
                 PageParts.Text(nameof(vm.Body)),
+                new WebView { HeightRequest = 500 }.With(w => w.SetBinding(WebView.SourceProperty, nameof(vm.PdfSource))).Shown(nameof(vm.ShowPdf)),
                 PageParts.Notes("Notes", nameof(vm.Notes)),
                 PageParts.Action("Save notes", vm.SaveNotesCommand).Shown(nameof(vm.CanEdit)),
                 PageParts.Action("Open file", vm.OpenExternallyCommand),

@@ -96,19 +96,15 @@ public sealed class MainPage : ContentPage
         ShowPane(_pendingPane);
     }
 
-    private static Task ShowPaneAsync(int pane)
-    {
-        _current?.ShowPane(pane);
-        return _current?.RefreshDashboardAsync() ?? Task.CompletedTask;
-    }
+    private static Task ShowPaneAsync(int pane) => _current?.ShowPane(pane) ?? Task.CompletedTask;
 
-    private void ShowPane(int pane)
+    private Task ShowPane(int pane)
     {
         _pane = pane;
         _pendingPane = pane;
         _host.Content = _panes[pane];
         _strip.ApplyCurrentHighlight();
-        _ = RefreshDashboardAsync();
+        return RefreshDashboardAsync();
     }
 
     private static View TakeContent(ContentPage page)

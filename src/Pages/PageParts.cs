@@ -23,8 +23,8 @@ internal static class PageParts
     public static Button ItemAction(string text, ICommand command)
         => new Button { Text = text, Command = command }.With(b => b.SetBinding(Button.CommandParameterProperty, "."));
 
-    public static T Shown<T>(this T view, string path, bool inverse = false) where T : View
-        => view.With(v => v.SetBinding(VisualElement.IsVisibleProperty, path, converter: inverse ? new InverseBoolConverter() : null));
+    public static T Shown<T>(this T view, string path, bool inverse = false, object? source = null) where T : View
+        => view.With(v => v.SetBinding(VisualElement.IsVisibleProperty, path, converter: inverse ? new InverseBoolConverter() : null, source: source));
 
     public static VerticalStackLayout Stack(params View[] views)
     {

@@ -21,7 +21,8 @@ namespace Microsoft.Maui.Hosting
 
         public void Run(Application app)
         {
-            Settle(Task.CompletedTask);
+            var running = Task.CompletedTask;
+            Settle(running);
             while (true)
             {
                 var dialog = DialogRequest.Pending;
@@ -30,8 +31,8 @@ namespace Microsoft.Maui.Hosting
                 var line = input.ReadLine();
                 if (line is null || line.Trim() == "quit") return;
                 line = line.Trim();
-                if (dialog is not null) { Answer(dialog, line); Settle(Task.CompletedTask); continue; }
-                Settle(Act(line));
+                if (dialog is not null) { Answer(dialog, line); Settle(running); continue; }
+                Settle(running = Act(line));
             }
         }
 
@@ -93,6 +94,9 @@ namespace Microsoft.Maui.Hosting
                 case Picker picker:
                     var choices = picker.ItemsSource?.Cast<object>().Select(picker.Display) ?? [];
                     output.WriteLine($"{pad}#{Number(picker)} {picker.Title}: {picker.Display(picker.SelectedItem)} (choose: {string.Join(" | ", choices)})");
+                    break;
+                case WebView web:
+                    output.WriteLine($"{pad}(web view showing {web.Source?.Url})");
                     break;
                 case CollectionView list:
                     foreach (var item in list.CreateItemViews()) Render(item, depth + 1);

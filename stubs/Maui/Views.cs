@@ -72,6 +72,13 @@ namespace Microsoft.Maui.Controls
         public string? Url { get; set; }
     }
 
+    public class WebView : View
+    {
+        public static readonly BindableProperty SourceProperty = BindableProperty.Create(nameof(Source), typeof(UrlWebViewSource), typeof(WebView));
+
+        public UrlWebViewSource? Source { get => (UrlWebViewSource?)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
+    }
+
     public sealed class Command : ICommand
     {
         private readonly Func<object?, Task> _execute;

@@ -72,7 +72,7 @@ public class AccountTests
         var id = (await app.Database.GetAccountsAsync()).Single().Id;
         await app.Shell.GoToAsync($"accountdetail?itemId={id}");
         var vm = (AccountDetailViewModel)app.Shell.CurrentPage!.BindingContext!;
-        await AppHarness.Until(() => vm.Password == "pw");
+        await AppHarness.Until(() => vm.Password == "pw" && !vm.IsBusy);
         Assert.True(vm.CanEdit);
         Assert.Equal("********", vm.PasswordDisplay);
         var nothing = await AppHarness.Answering(() => vm.CopyAccountNumberCommand.ExecuteAsync(null), "OK");

@@ -99,7 +99,7 @@ public class ContactDocumentTests
         var view = (DocumentViewViewModel)app.Shell.CurrentPage!.BindingContext!;
         await AppHarness.Until(() => view.CanRemove);
         Assert.Equal("Dear bank, please close the account.", view.Body);
-        Assert.Equal(("TXT", "sent"), (view.Kind, view.Notes));
+        Assert.Equal(("TXT", "sent", false), (view.Kind, view.Notes, view.ShowPdf));
         await view.OpenExternallyCommand.ExecuteAsync(null);
         Assert.Contains(HostScreen.Reports, r => r.StartsWith("would open file://") && r.EndsWith(Path.GetFileName(letter.FilePath)));
         view.Notes = "answered";
@@ -108,6 +108,14 @@ public class ContactDocumentTests
         Assert.False(File.Exists(letter.FilePath));
         Assert.True(File.Exists(source));
         Assert.DoesNotContain(await app.Database.LoadGuideDocumentsAsync(), d => d.Id == letter.Id);
+
+        var will = new GuideDocument { Title = "Will", FilePath = Path.Combine(app.DataDir, "will.pdf") };
+        File.WriteAllText(will.FilePath, "%PDF-1.4");
+        await app.Database.SaveGuideDocumentAsync(will);
+        await app.Shell.GoToAsync($"{nameof(DocumentViewPage)}?id={will.Id}");
+        var pdf = (DocumentViewViewModel)app.Shell.CurrentPage!.BindingContext!;
+        await AppHarness.Until(() => pdf.ShowPdf);
+        Assert.Equal(new Uri(will.FilePath).AbsoluteUri, pdf.PdfSource!.Url);
     }
 
     [Fact]

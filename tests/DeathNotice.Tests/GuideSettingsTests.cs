@@ -138,11 +138,17 @@ public class GuideSettingsTests
         var vm = app.Get<SettingsViewModel>();
         await AppHarness.Answering(() => vm.ToggleEditingLockCommand.ExecuteAsync(null), "yes", "OK");
         Assert.False(app.Get<SessionService>().CanEdit);
+        await app.Shell.GoToAsync("//GuideView");
+        var steps = (StepsViewModel)app.Shell.CurrentPage!.BindingContext!;
+        await AppHarness.Until(() => steps.Steps.Count == 4);
+        Assert.False(steps.CanEdit || StartTests.FindButton(app.Shell.CurrentPage!, "Add step").IsVisible);
         var wrong = await AppHarness.Answering(() => vm.ToggleEditingLockCommand.ExecuteAsync(null), "0000", "OK");
         Assert.Equal("That unlock code is not correct.", wrong[1].Message);
         Assert.True(vm.EditingLocked);
         await AppHarness.Answering(() => vm.ToggleEditingLockCommand.ExecuteAsync(null), AppHarness.Code, "OK");
         Assert.True(app.Get<SessionService>().CanEdit);
+        await steps.RefreshCommand.ExecuteAsync(null);
+        Assert.True(steps.CanEdit);
     }
 
     [Fact]

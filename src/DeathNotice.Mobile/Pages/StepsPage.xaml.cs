@@ -22,9 +22,10 @@ public partial class StepsPage : ContentPage
         MessagesList.ItemsSource = MainPage.MessagesViewModel?.CurrentPageMessages ?? viewModel.Steps;
         MessagesList.ItemTemplate = new DataTemplate(() => PageParts.Row(
             new Entry { Placeholder = "Step" }.With(e => e.SetBinding(Entry.TextProperty, nameof(GuideStep.Title))),
-            PageParts.ItemAction("Save title", viewModel.PersistCommand),
-            PageParts.ItemAction("Edit", viewModel.EditCommand),
-            PageParts.ItemAction("Delete", viewModel.DeleteCommand)));
+            PageParts.Row(
+                PageParts.ItemAction("Save title", viewModel.PersistCommand),
+                PageParts.ItemAction("Edit", viewModel.EditCommand),
+                PageParts.ItemAction("Delete", viewModel.DeleteCommand)).Shown(nameof(viewModel.CanEdit), source: viewModel)));
     }
 
     protected override void OnAppearing()
