@@ -43,7 +43,7 @@ public class AccountTests
         await app.CreateVaultAsync();
         await app.Shell.GoToAsync("accountedit?isEdit=false");
         var vm = (AccountEditViewModel)app.Shell.CurrentPage!.BindingContext!;
-        await AppHarness.Until(() => vm.Categories.Count > 0);
+        await AppHarness.Until(() => vm.Categories.Count > 0 && !vm.LoadCommand.IsRunning);
         var refused = await AppHarness.Answering(() => vm.SaveCommand.ExecuteAsync(null), "OK");
         Assert.Equal("Title is required.", refused[0].Message);
         (vm.AccountTitle, vm.Category, vm.Username, vm.Password, vm.WebsiteUrl) = ("Club", "Hobbies", "me", "pw", "");
@@ -87,7 +87,7 @@ public class AccountTests
         (edit.AccountTitle, edit.Password) = ("Savings", "new-pw");
         await edit.SaveCommand.ExecuteAsync(null);
         Assert.Same(vm, app.Shell.CurrentPage!.BindingContext);
-        await AppHarness.Until(() => vm.AccountTitle == "Savings" && vm.Password == "new-pw");
+        await AppHarness.Until(() => vm.AccountTitle == "Savings" && vm.Password == "new-pw" && !vm.IsBusy);
         await AppHarness.Answering(() => vm.DeleteCommand.ExecuteAsync(null), "yes");
         Assert.Empty(await app.Database.GetAccountsAsync());
     }

@@ -25,6 +25,7 @@ public class ContactDocumentTests
         await vm.EditCommand.ExecuteAsync(vm.Contacts[0]);
         Assert.IsType<ContactEditPage>(app.Shell.CurrentPage);
         await app.Shell.GoToAsync("..");
+        await AppHarness.Until(() => !vm.RefreshCommand.IsRunning);
         await AppHarness.Answering(() => vm.DeleteCommand.ExecuteAsync(vm.Contacts.Single(c => c.Name == "No Phone")), "yes");
         Assert.Equal(["Jane Doe"], vm.Contacts.Select(c => c.Name));
     }
@@ -114,7 +115,7 @@ public class ContactDocumentTests
         await app.Database.SaveGuideDocumentAsync(will);
         await app.Shell.GoToAsync($"{nameof(DocumentViewPage)}?id={will.Id}");
         var pdf = (DocumentViewViewModel)app.Shell.CurrentPage!.BindingContext!;
-        await AppHarness.Until(() => pdf.ShowPdf);
+        await AppHarness.Until(() => pdf.ShowPdf && pdf.PdfSource is not null);
         Assert.Equal(new Uri(will.FilePath).AbsoluteUri, pdf.PdfSource!.Url);
     }
 

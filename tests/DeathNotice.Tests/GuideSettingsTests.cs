@@ -25,7 +25,7 @@ public class GuideSettingsTests
         await AppHarness.Until(() => edit.SortOrderText == "4");
         (edit.StepTitle, edit.Body) = ("Cancel the newspaper", "Call the shop.");
         await edit.SaveCommand.ExecuteAsync(null);
-        await vm.RefreshCommand.ExecuteAsync(null);
+        await AppHarness.Until(() => !vm.RefreshCommand.IsRunning);
         Assert.Equal("Cancel the newspaper", vm.Steps[^1].Title);
         await AppHarness.Answering(() => vm.DeleteCommand.ExecuteAsync(vm.Steps[^1]), "yes");
         Assert.Equal(4, vm.Steps.Count);
@@ -45,8 +45,8 @@ public class GuideSettingsTests
 
         await app.Database.SaveAccountAsync(new AccountEntry { Title = "Savings", Category = "Banking" });
         await app.Database.SaveContactAsync(new PersonContact { Name = "Jane", Relationship = "Daughter" });
-        vm.ItemId = 0;
-        vm.ItemId = 2;
+        await app.Shell.GoToAsync($"{Routes.StepEdit}?id=2");
+        vm = (StepEditViewModel)app.Shell.CurrentPage!.BindingContext!;
         await AppHarness.Until(() => vm.HasAccounts && vm.HasContacts);
         vm.SelectedAccount = vm.Accounts[0];
         await vm.InsertAccountLinkCommand.ExecuteAsync(null);
@@ -76,7 +76,7 @@ public class GuideSettingsTests
         await app.CreateVaultAsync();
         await app.Shell.GoToAsync("//menu");
         var vm = (HomeViewModel)app.Shell.CurrentPage!.BindingContext!;
-        await AppHarness.Until(() => vm.HasNextStep);
+        await AppHarness.Until(() => vm.HasNextStep && !vm.RefreshCommand.IsRunning);
         Assert.Equal(("Step 0 of 4 complete", "Find the will"), (vm.ProgressText, vm.NextStepTitle));
         vm.NextStepChecked = true;
         await AppHarness.Until(() => vm.NextStepTitle == "Tell the bank");
