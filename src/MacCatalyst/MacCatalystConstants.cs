@@ -16,6 +16,7 @@ public static class MacCatalystConstants
     public static void PositionButton(Button button, int row, int column)
     {
         Grid.SetRow(button, row - 1);
+        Grid.SetColumn(button, column);
         button.StyleId = $"nav-{row}-{column}";
     }
 }

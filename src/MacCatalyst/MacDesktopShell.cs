@@ -80,7 +80,7 @@ public static class MacDesktopShell
 								.With(x => MacCatalystConstants.PositionButton(x, 1, 2)),
 							new Button { Text = "Archive" }.WithCommand(navigate, MacCatalystConstants.Archive)
 								.With(x => MacCatalystConstants.PositionButton(x, 2, 1)),
-							new Button { Text = "Settings" }.WithCommand(navigate, MacCatalystConstants.Settings)
+							new Button { Text = "Settings" }.WithCommand(() => Pages.MainPage.TryNavShellAsync(Pages.MainPage.GoMainNavStripSettingsAsync), MacCatalystConstants.Settings)
 								.With(x => MacCatalystConstants.PositionButton(x, 2, 2)),
 						}
 					}.With(x=>MacCatalystConstants_Icons.SetRootNavigationButtons(x.Children))

@@ -15,7 +15,7 @@ public class SceneDelegate : Microsoft.Maui.MauiUISceneDelegate {
       if (Window is null || Microsoft.Maui.Controls.Application.Current?.Windows.FirstOrDefault()?.Page is not Shell shell) {
         if (_deferrals < MaxDeferrals) {
           _deferrals++;
-          MainThread.BeginInvokeOnMainThread(TrySet);
+          CoreFoundation.DispatchQueue.MainQueue.DispatchAsync(TrySet);
         }
         return;
       }
@@ -42,7 +42,7 @@ public class SceneDelegate : Microsoft.Maui.MauiUISceneDelegate {
 
     // Do not do anything if we are not on Mac
     if (DesktopShell.IsMacDesktop) {
-      MainThread.BeginInvokeOnMainThread(TrySet);
+      CoreFoundation.DispatchQueue.MainQueue.DispatchAsync(TrySet);
     }
     base.WillConnect(scene, session, connectionOptions);
   }

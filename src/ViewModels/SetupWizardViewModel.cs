@@ -182,7 +182,7 @@ public partial class SetupWizardViewModel : BaseViewModel
 
     async Task SaveEmailIfEnteredAsync()
     {
-        if (string.IsNullOrWhiteSpace(EmailPassword) && string.IsNullOrWhiteSpace(EmailWebsite)
+        if (string.IsNullOrWhiteSpace(EmailAddress) && string.IsNullOrWhiteSpace(EmailPassword) && string.IsNullOrWhiteSpace(EmailWebsite)
             && string.IsNullOrWhiteSpace(EmailAccessNotes))
             return;
 

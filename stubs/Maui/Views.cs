@@ -161,9 +161,11 @@ namespace Microsoft.Maui.Controls
     public class Grid : Layout
     {
         private static readonly BindableProperty RowProperty = BindableProperty.Create("Row", typeof(int), typeof(Grid));
+        private static readonly BindableProperty ColumnProperty = BindableProperty.Create("Column", typeof(int), typeof(Grid));
 
         public IList<RowDefinition> RowDefinitions { get; } = new List<RowDefinition>();
         public static void SetRow(BindableObject view, int row) => view.SetValue(RowProperty, row);
+        public static void SetColumn(BindableObject view, int column) => view.SetValue(ColumnProperty, column);
     }
 
     public class ContentView : View

@@ -35,13 +35,28 @@ public class DatabaseTests
             dir = first.DataDir;
             await first.Database.SaveContactAsync(new PersonContact { Name = "Ann", Relationship = "Friend" });
             await first.Database.SetSettingAsync(AppSettings.SeedVersion, "0");
-            await first.Database.SetSettingAsync(AppSettings.LearnedGuideDocumentsImported, null);
+            await first.Database.SetSettingAsync(AppSettings.LearnedGuideDocumentsImported, "0");
             File.Delete((await first.Database.LoadGuideDocumentsAsync())[0].FilePath);
+            // A guide file of the household's own, listed in a side-loaded index but not in the package.
+            File.WriteAllText(Path.Combine(GuidePaths.GuideFilesFolder, "Wills", "letter.md"), "A letter for Sam.");
+            using var packaged = new StreamReader(await Microsoft.Maui.Storage.FileSystem.OpenAppPackageFileAsync("Seed/guide_documents.csv"));
+            File.WriteAllText(Path.Combine(dir, "guide_documents.csv"), packaged.ReadToEnd().TrimEnd() + "\n3,1,1,Wills/letter.md,md,Letter,guide,0,3,2026-11-20,\n");
         }
         using var again = new AppHarness(dir);
         Assert.Single(await again.Database.GetContactsAsync());
         Assert.Equal(SeedData.SeedVersion.ToString(), await again.Database.GetSettingAsync(AppSettings.SeedVersion));
-        Assert.All(await again.Database.LoadGuideDocumentsAsync(), d => Assert.True(File.Exists(d.FilePath)));
+        var documents = await again.Database.LoadGuideDocumentsAsync();
+        Assert.Equal(3, documents.Count);
+        Assert.All(documents, d => Assert.True(File.Exists(d.FilePath)));
+    }
+
+    [Fact]
+    public async Task A_restore_from_a_file_that_cannot_be_read_keeps_the_live_data()
+    {
+        using var app = new AppHarness();
+        await app.Database.SaveContactAsync(new PersonContact { Name = "Ann", Relationship = "Friend" });
+        await Assert.ThrowsAsync<FileNotFoundException>(() => app.Database.ReplaceWithAsync(Path.Combine(app.DataDir, "missing.db3")));
+        Assert.Single(await app.Database.GetContactsAsync());
     }
 
     [Fact]
@@ -102,5 +117,11 @@ public class DatabaseTests
         Assert.False(rows[1].Active);
         Assert.True(PersonNameSearch.NameMatches("Samuel Doe", "samuel"));
         Assert.False(PersonNameSearch.NameMatches("Samantha", "sam"));
+    }
+
+    [Fact]
+    public void The_manifest_check_reports_a_document_without_a_file_as_a_mismatch()
+    {
+        Assert.False(GuideManifest.Matches([new ManifestEntry("Wills/where-is-the-will.md")], [new GuideDocument { FilePath = null! }]));
     }
 }

@@ -101,6 +101,7 @@ public class GuideSettingsTests
         await db.SaveStepAsync(steps[1]);
         await home.RefreshCommand.ExecuteAsync(null);
         Assert.True(home.HasNextStep);
+        Assert.Equal("Get your a few days", home.NextStepTitle);
         Assert.StartsWith("Take a few days", home.NextStepBody);
     }
 

@@ -84,6 +84,23 @@ public class VaultTests
     }
 
     [Fact]
+    public async Task A_code_change_whose_last_write_fails_keeps_the_old_code()
+    {
+        using var app = new AppHarness();
+        await app.CreateVaultAsync();
+        var failVerifier = $"ON AppSettings WHEN NEW.Key = '{VaultSettingsKeys.UnlockCodeVerifier}' BEGIN SELECT RAISE(ABORT, 'disk full'); END";
+        using (var db = new SQLite.SQLiteConnection(Data.GuidePaths.DatabasePath))
+        {
+            db.Execute($"CREATE TRIGGER FailInsert BEFORE INSERT {failVerifier}");
+            db.Execute($"CREATE TRIGGER FailUpdate BEFORE UPDATE {failVerifier}");
+        }
+        var vault = app.Get<VaultService>();
+        await Assert.ThrowsAsync<SQLite.SQLiteException>(() => vault.ChangeUnlockCodeAsync("5555", "5555", ""));
+        app.Get<SessionService>().Lock();
+        Assert.True(await vault.VerifyAsync(AppHarness.Code));
+    }
+
+    [Fact]
     public async Task A_backup_made_under_another_vault_does_not_match_or_restore()
     {
         using var app = new AppHarness();

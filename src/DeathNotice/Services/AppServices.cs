@@ -134,7 +134,7 @@ public static class AccountIconService
             var host = Path.GetFileNameWithoutExtension(path);
             var bytes = await Http.GetByteArrayAsync($"https://{host}/favicon.ico", cancellationToken);
             Directory.CreateDirectory(Path.GetDirectoryName(path)!);
-            await File.WriteAllBytesAsync(path, bytes, cancellationToken);
+            await File.WriteAllBytesAsync(path, bytes);
         }
         catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException or IOException)
         {

@@ -58,10 +58,12 @@ public sealed class VaultService
         var wrappedDataKey = _crypto.Seal(derived, _session.DataKey);
         var verifier = _crypto.Seal(derived, new byte[] { 0x56, 0x41, 0x55, 0x4C, 0x54 });
 
-        await _database.SetSettingAsync(VaultSettingsKeys.UnlockCodeSalt, Convert.ToBase64String(salt));
-        await _database.SetSettingAsync(VaultSettingsKeys.UnlockCodeWrappedDataKey, Convert.ToBase64String(wrappedDataKey));
-        await _database.SetSettingAsync(VaultSettingsKeys.UnlockCodeVerifier, Convert.ToBase64String(verifier));
-        await _database.SetSettingAsync(VaultSettingsKeys.UnlockCodeHint, hint?.Trim() ?? "");
+        // One transaction: the salt, wrapped key and verifier are stored together or not at all.
+        await _database.SetSettingsAsync(
+            (VaultSettingsKeys.UnlockCodeSalt, Convert.ToBase64String(salt)),
+            (VaultSettingsKeys.UnlockCodeWrappedDataKey, Convert.ToBase64String(wrappedDataKey)),
+            (VaultSettingsKeys.UnlockCodeVerifier, Convert.ToBase64String(verifier)),
+            (VaultSettingsKeys.UnlockCodeHint, hint?.Trim() ?? ""));
     }
 
     public Task<string?> GetHintAsync() => _database.GetSettingAsync(VaultSettingsKeys.UnlockCodeHint);

@@ -359,11 +359,14 @@ public sealed partial class AppDatabase
         await _gate.WaitAsync();
         try
         {
+            // Copied beside the live database first, so a file that cannot be read leaves the live data in place.
+            var restored = GuidePaths.DatabasePath + ".restore";
+            File.Copy(path, restored, overwrite: true);
             await Connection.CloseAsync();
             _connection = null;
             _initialized = false;
             PackagedDataImport.DeleteLiveDatabaseFiles();
-            File.Copy(path, GuidePaths.DatabasePath, overwrite: true);
+            File.Move(restored, GuidePaths.DatabasePath, overwrite: true);
         }
         finally
         {

@@ -245,7 +245,7 @@ public sealed partial class AppDatabase
         await SetSettingAsync(AppSettings.SeedStamp, SeedData.ImportStamp);
         await SetSettingAsync(AppSettings.SeedVersion, SeedData.SeedVersion.ToString());
         await SetSettingAsync(AppSettings.SeedSnapshotPath, SeedData.PackagedSeedSnapshotPath);
-        await SetSettingAsync(AppSettings.LearnedGuideDocumentsImported, "true");
+        await SetSettingAsync(AppSettings.LearnedGuideDocumentsImported, SeedData.SeedVersion.ToString());
     }
 
     private async Task DeleteAllAsync<T>() where T : new()
@@ -272,6 +272,17 @@ public sealed partial class AppDatabase
         }
         existing.Value = value ?? string.Empty;
         await Connection.UpdateAsync(existing);
+    }
+
+    /// <summary>Writes the settings in one transaction: all of them, or none when one write fails.</summary>
+    public async Task SetSettingsAsync(params (string Key, string? Value)[] settings)
+    {
+        await WhenInitializedAsync();
+        await Connection.RunInTransactionAsync(db =>
+        {
+            foreach (var (key, value) in settings)
+                db.InsertOrReplace(new AppSetting { Key = key, Value = value ?? string.Empty });
+        });
     }
 
     // ---- Household accounts -------------------------------------------------
@@ -368,7 +379,7 @@ public sealed partial class AppDatabase
 
     private async Task<bool> SnapshotManifestMatchesAsync(SQLiteAsyncConnection snapshot)
     {
-        if (await snapshot.Table<AccountCategory>().CountAsync() <= 1)
+        if (await snapshot.Table<AccountCategory>().CountAsync() < 1)
         {
             return false;
         }
@@ -498,7 +509,7 @@ public sealed partial class AppDatabase
         {
             return;
         }
-        if (await GetSettingAsync(AppSettings.LearnedGuideDocumentsImported) is not null)
+        if (await GetSettingAsync(AppSettings.LearnedGuideDocumentsImported) == SeedData.SeedVersion.ToString())
         {
             await SetSettingAsync(AppSettings.SeedVersion, SeedData.SeedVersion.ToString());
             return;
@@ -509,12 +520,12 @@ public sealed partial class AppDatabase
         {
             var relativePath = row.Get("file_path");
             var filePath = Path.Combine(GuidePaths.GuideFilesFolder, relativePath);
-            File.Delete(filePath);
             var bundled = OpenPackagedFile(SeedData.SeedFolder + "/" + relativePath);
             if (bundled is null)
             {
                 continue;
             }
+            File.Delete(filePath);
 
             await using var source = bundled;
             Directory.CreateDirectory(Path.GetDirectoryName(filePath)!);
@@ -617,7 +628,8 @@ public sealed partial class AppDatabase
     public async Task<int> SaveCategoryAsync(Category c)
     {
         var cat = c.Id == 0 ? await Connection.Table<Category>().FirstOrDefaultAsync(x => x.Name == c.Name) : null;
-        return cat is not null ? await Connection.UpdateAsync(cat) : c.Id == 0 ? await Connection.InsertAsync(c) : await Connection.UpdateAsync(c);
+        if (cat is not null) c.Id = cat.Id;
+        return cat is not null ? await Connection.UpdateAsync(c) : c.Id == 0 ? await Connection.InsertAsync(c) : await Connection.UpdateAsync(c);
     }
 
     public async Task DeactivateCategoryAsync(int id)

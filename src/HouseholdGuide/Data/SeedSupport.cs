@@ -88,7 +88,7 @@ public static class GuideManifest
     public static bool Matches(ManifestEntry[] manifest, GuideDocument[] documents)
     {
         var listed = manifest.Select(m => m.RelativePath).ToHashSet(StringComparer.OrdinalIgnoreCase);
-        var files = documents.Select(d => Path.GetRelativePath(GuidePaths.GuideFilesFolder, d.FilePath ?? "").Replace('\\', '/'))
+        var files = documents.Select(d => string.IsNullOrEmpty(d.FilePath) ? "" : Path.GetRelativePath(GuidePaths.GuideFilesFolder, d.FilePath).Replace('\\', '/'))
             .ToHashSet(StringComparer.OrdinalIgnoreCase);
         return listed.SetEquals(files);
     }

@@ -150,7 +150,7 @@ public partial class HomeViewModel : BaseViewModel
 
                 if (nextGuide != null)
                 {
-                    NextStepTitle = nextStep.Title;
+                    NextStepTitle = nextGuide.Title;
                     NextStepBody = string.IsNullOrWhiteSpace(nextGuide.Body)
                         ? "Continue with the next part of your death notice process."
                         : nextGuide.Body;
