@@ -629,7 +629,7 @@ public sealed partial class AppDatabase
     {
         var cat = c.Id == 0 ? await Connection.Table<Category>().FirstOrDefaultAsync(x => x.Name == c.Name) : null;
         if (cat is not null) c.Id = cat.Id;
-        return cat is not null ? await Connection.UpdateAsync(c) : c.Id == 0 ? await Connection.InsertAsync(c) : await Connection.UpdateAsync(c);
+        return c.Id == 0 ? await Connection.InsertAsync(c) : await Connection.UpdateAsync(c);
     }
 
     public async Task DeactivateCategoryAsync(int id)
