@@ -3,7 +3,7 @@ using DeathNotice.Models;
 
 namespace DeathNotice.ViewModels;
 
-/// <summary>The hand-written half of the document viewer; Generated/DocumentViewViewModel.cs holds its properties and commands.</summary>
+/// <summary>The document viewer's loading and commands; DocumentViewViewModel.Properties.cs holds its state.</summary>
 public partial class DocumentViewViewModel
 {
     [RelayCommand]
@@ -22,6 +22,7 @@ public partial class DocumentViewViewModel
         PdfSource = ShowPdf ? new Microsoft.Maui.Controls.UrlWebViewSource { Url = new Uri(Path.GetFullPath(_document.FilePath)).AbsoluteUri } : null;
     }
 
+    [RelayCommand]
     private async Task SaveNotesAsync()
     {
         if (_document is null || _document.Id == 0) return;
@@ -30,6 +31,7 @@ public partial class DocumentViewViewModel
         await _dialogs.AlertAsync("Saved", "The notes were saved.");
     }
 
+    [RelayCommand]
     private async Task OpenExternallyAsync()
     {
         try
@@ -42,6 +44,7 @@ public partial class DocumentViewViewModel
         }
     }
 
+    [RelayCommand]
     private async Task DeleteAsync()
     {
         if (_document is null || _document.Id == 0 || !await _dialogs.ConfirmAsync("Delete document", $"Delete \"{DocumentTitle}\"?", "Delete", "Cancel"))
@@ -51,5 +54,6 @@ public partial class DocumentViewViewModel
         await GoBackAsync();
     }
 
+    [RelayCommand]
     private Task GoBackAsync() => Shell.Current.GoToAsync("..");
 }
