@@ -31,7 +31,7 @@ public static class PageRoutes
 public static class AppRoutes
 {
     public const string Contacts = "contacts";
-    public const string MessageCategories = "categories";
+    public const string Categories = "categories";
 }
 
 public static class ObservableCollectionExtensions

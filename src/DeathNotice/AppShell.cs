@@ -22,7 +22,7 @@ public sealed class AppShell : Shell
         Routing.RegisterRoute(nameof(DocumentViewPage), typeof(DocumentViewPage));
         Routing.RegisterRoute(Routes.StepEdit, typeof(StepEditPage));
         Routing.RegisterRoute(AppRoutes.Contacts, typeof(ContactsPage));
-        Routing.RegisterRoute(AppRoutes.MessageCategories, typeof(CategoriesPage));
+        Routing.RegisterRoute(AppRoutes.Categories, typeof(CategoriesPage));
     }
 
     private static ShellContent Item<TPage>(string route, string title) where TPage : Page

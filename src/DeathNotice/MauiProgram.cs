@@ -115,7 +115,7 @@ public static class MauiProgram {
     var settings = app.Services.GetRequiredService<AppSettings>();
     var backupStatus = BackupLocationHelper.GetBackupPathStatus(settings);
 
-    if (!BackupLocationHelper.IsDevcietDatabaseAccessible()) {
+    if (!BackupLocationHelper.IsDeviceDatabaseAccessible()) {
       _ = ErrorHandler.DisplayError("The app's internal database is not accessible", BackupLocationHelper.GetDiagnosticMessage());
     }
     Microsoft.Maui.Controls.Application.Current?.OpenWindow(new Window(new AppShell()));

@@ -79,15 +79,15 @@ public class StartTests
         await app.CreateVaultAsync();
         Shell.Current!.CurrentItem = new ShellContent { Route = "main", Content = new MainPage() };
         await ((Button)FindButton(Current, "Настройки")).SendClicked();
-        Assert.IsType<SettingsViewModel>(MainPage.GetInnerCarouselCurrentChild());
+        Assert.IsType<SettingsViewModel>(MainPage.GetCurrentPaneViewModel());
         Assert.Same(Shell.Current.CurrentItem, MainPage.SettingsTab);
         await ((Button)FindButton(Current, "Проверка")).SendClicked();
-        Assert.IsType<CheckViewModel>(MainPage.GetInnerCarouselCurrentChild());
+        Assert.IsType<CheckViewModel>(MainPage.GetCurrentPaneViewModel());
         await ((Button)FindButton(Current, "Main Menu")).SendClicked();
         Assert.IsType<HomePage>(Current);
         await ((Button)FindButton(Current, "Шаги")).SendClicked();
         Assert.IsType<MainPage>(Current);
-        Assert.IsType<StepsViewModel>(MainPage.GetInnerCarouselCurrentChild());
+        Assert.IsType<StepsViewModel>(MainPage.GetCurrentPaneViewModel());
         Assert.Single(Find(Current).OfType<Button>(), b => b.Text == "Main Menu");
         await Shell.Current.GoToAsync("//GuideView");
         await ((Button)FindButton(Assert.IsType<StepsPage>(Current), "Main Menu")).SendClicked();

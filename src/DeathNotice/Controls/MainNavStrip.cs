@@ -44,10 +44,10 @@ public sealed class MainNavStrip : ContentView
         };
         btn.Command = new Command(async () =>
         {
-            MainPage.SetPendingCarouselPane(MainPageViewModel.IsSettingsNavText(text)
-                ? MessagesPageViewModel.GuidePaneIndexForCarouselRootViewModel(MainPage.SettingsViewModel)
-                : MessagesPageViewModel.GuidePaneIndexForOuterCarouselPosition(
-                    Shell.Current?.CurrentItem == MainPage.ProductionTab));
+            MainPage.SetPendingPane(MainPageViewModel.IsSettingsNavText(text)
+                ? MessagesPageViewModel.GuidePaneIndexForViewModel(MainPage.SettingsViewModel)
+                : MessagesPageViewModel.GuidePaneIndexForTab(
+                    Shell.Current?.CurrentItem == MainPage.GuideTab));
             await MainPage.TryNavShellAsync(navigate);
         });
         row.Children.Add(btn);
@@ -56,9 +56,9 @@ public sealed class MainNavStrip : ContentView
     public void ApplyCurrentHighlight()
     {
         string? child = null;
-        if (Shell.Current?.CurrentItem == MainPage.ProductionTab)
+        if (Shell.Current?.CurrentItem == MainPage.GuideTab)
         {
-            var current = MainPage.GetInnerCarouselCurrentChild();
+            var current = MainPage.GetCurrentPaneViewModel();
             if (current is StepsViewModel) child = "steps";
             if (current is CheckViewModel) child = "check";
         }

@@ -47,7 +47,7 @@ public sealed class MainPage : ContentPage
     private static ShellItem? MainTab => Shell.Current?.Items.FirstOrDefault(i => i.Route == "main");
 
     /// <summary>The main tab while it shows Steps or Check.</summary>
-    public static ShellItem? ProductionTab => _current?._pane == SettingsPane ? null : MainTab;
+    public static ShellItem? GuideTab => _current?._pane == SettingsPane ? null : MainTab;
 
     /// <summary>The main tab while it shows Settings.</summary>
     public static ShellItem? SettingsTab => _current?._pane == SettingsPane ? MainTab : null;
@@ -60,9 +60,9 @@ public sealed class MainPage : ContentPage
 
     public static Task GoMainNavStripSettingsAsync() => ShowPaneAsync(SettingsPane);
 
-    public static void SetPendingCarouselPane(int pane) => _pendingPane = pane;
+    public static void SetPendingPane(int pane) => _pendingPane = pane;
 
-    public static object? GetInnerCarouselCurrentChild() => _current is { _pane: >= 0 } page ? page._panes[page._pane].BindingContext : null;
+    public static object? GetCurrentPaneViewModel() => _current is { _pane: >= 0 } page ? page._panes[page._pane].BindingContext : null;
 
     /// <summary>Brings the main tab up if another page shows, then runs the navigation.</summary>
     public static async Task TryNavShellAsync(Func<Task> navigate)

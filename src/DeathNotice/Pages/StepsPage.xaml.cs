@@ -19,8 +19,8 @@ public partial class StepsPage : ContentPage
         InitializeComponent();
         var viewModel = App.Services.GetRequiredService<StepsViewModel>();
         BindingContext = viewModel;
-        MessagesList.ItemsSource = MainPage.MessagesViewModel?.CurrentPageMessages ?? viewModel.Steps;
-        MessagesList.ItemTemplate = new DataTemplate(() => PageParts.Row(
+        StepsList.ItemsSource = MainPage.MessagesViewModel?.Steps ?? viewModel.Steps;
+        StepsList.ItemTemplate = new DataTemplate(() => PageParts.Row(
             new Entry { Placeholder = "Step" }.With(e => e.SetBinding(Entry.TextProperty, nameof(GuideStep.Title))),
             PageParts.Row(
                 PageParts.ItemAction("Save title", viewModel.PersistCommand),

@@ -16,11 +16,11 @@ public static partial class PackagedDataImport
         var output = Path.Combine(mauiProjectDirectory, "Resources", "Raw");
         Directory.CreateDirectory(output);
 
-        var founds = Directory.GetFiles(backupFolder, "*.db");
-        if (founds.Length == 0)
+        var databases = Directory.GetFiles(backupFolder, "*.db");
+        if (databases.Length == 0)
             throw new InvalidOperationException("The recovery package contains no database file.");
 
-        var source = founds.OrderByDescending(File.GetLastWriteTimeUtc).First();
+        var source = databases.OrderByDescending(File.GetLastWriteTimeUtc).First();
         var target = Path.Combine(output, GuidePaths.DatabaseFileName + ".db");
         File.Copy(source, target, overwrite: true);
 

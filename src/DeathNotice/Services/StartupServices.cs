@@ -31,7 +31,7 @@ public static class BackupLocationHelper
         => Directory.Exists(settings.BackupFolder) ? $"Backup folder: {settings.BackupFolder}" : $"Backup folder not created yet: {settings.BackupFolder}";
 
     /// <summary>True when the app data folder, where the database lives, can be written.</summary>
-    public static bool IsDevcietDatabaseAccessible()
+    public static bool IsDeviceDatabaseAccessible()
     {
         try
         {

@@ -14,11 +14,11 @@ public static class MainPageViewModel
 /// <summary>The Steps pane's list, and which pane a nav-strip tap returns to.</summary>
 public sealed class MessagesPageViewModel(StepsViewModel steps)
 {
-    public IEnumerable CurrentPageMessages => steps.Steps;
+    public IEnumerable Steps => steps.Steps;
 
-    public static int GuidePaneIndexForCarouselRootViewModel(object? viewModel)
+    public static int GuidePaneIndexForViewModel(object? viewModel)
         => viewModel is SettingsViewModel ? 2 : viewModel is CheckViewModel ? 1 : 0;
 
-    public static int GuidePaneIndexForOuterCarouselPosition(bool onProductionTab)
-        => onProductionTab ? Pages.MainPage.CurrentPane : 0;
+    public static int GuidePaneIndexForTab(bool onGuideTab)
+        => onGuideTab ? Pages.MainPage.CurrentPane : 0;
 }

@@ -210,10 +210,10 @@ public partial class SettingsViewModel : BaseViewModel
                 await _database.DeleteContactAsync(c.Id);
             }
 
-            var funerals = await _database.GetAccountsAsync();
-            foreach (var f in funerals)
+            var accounts = await _database.GetAccountsAsync();
+            foreach (var account in accounts)
             {
-                await _database.DeleteAccountEntryAsync(f.Id);
+                await _database.DeleteAccountEntryAsync(account.Id);
             }
 
             await _session.ClearAsync();
@@ -295,7 +295,7 @@ public partial class SettingsViewModel : BaseViewModel
     }
 
     [RelayCommand] private Task OpenContactsAsync() => Shell.Current.GoToAsync(AppRoutes.Contacts);
-    [RelayCommand] private Task OpenCategoriesAsync() => Shell.Current.GoToAsync(AppRoutes.MessageCategories);
+    [RelayCommand] private Task OpenCategoriesAsync() => Shell.Current.GoToAsync(AppRoutes.Categories);
 
     private static readonly LocalizationResourceManager _localization = LocalizationResourceManager.Instance;
     private readonly NotificationScheduler _notificationScheduler = new();
