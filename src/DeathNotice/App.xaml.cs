@@ -21,7 +21,7 @@ public partial class App : Application
   protected override Window CreateWindow(IActivationState? activationState) {
       var win = new Window(new AppShell()) {
           Title  = DesktopShell.IsMacDesktop ? "Death Notice  v" + DisplayVersion : "Death Notice",
-          Width  = 900, Height = 720, MinimumWidth = 760, MinimumHeight = 560,
+          Width  = 900, Height = 720, MinimumWidth = MacCatalystConstants.WindowDefaultWidth, MinimumHeight = MacCatalystConstants.WindowDefaultHeight,
       };
 
       if (DesktopShell.IsMacDesktop) {

@@ -6,9 +6,9 @@ namespace DeathNotice.Pages;
 /// <summary>The main tab after unlock: the nav strip over one pane at a time (Steps, Check, Settings).</summary>
 public sealed class MainPage : ContentPage
 {
-    private const int StepsPane = 0;
-    private const int CheckPane = 1;
-    private const int SettingsPane = 2;
+    internal const int StepsPane = 0;
+    internal const int CheckPane = 1;
+    internal const int SettingsPane = 2;
 
     private static MainPage? _current;
     private static int _pendingPane;

@@ -12,7 +12,7 @@ namespace DeathNotice.Services;
 public sealed class VaultCryptoService
 {
     private const int SaltSize = 16;
-    private const int KeySize = 32;
+    public const int KeySize = 32;
     private const int NonceSize = 12; // AES-GCM standard nonce size
     private const int TagSize = 16;
     private const int Iterations = 210_000;

@@ -79,7 +79,7 @@ public partial class AccountsViewModel : BaseViewModel
             if (!HasAccounts)
                 return;
 
-            var grouped = new System.Collections.Generic.HashSet<string>(System.StringComparer.OrdinalIgnoreCase);
+            var grouped = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             var categories = await _database.GetAccountCategoriesAsync();
             foreach (var category in categories)
             {

@@ -59,8 +59,7 @@ public partial class ContactEditViewModel : BaseViewModel
         }
 
         _suppressPhoneFormat = true;
-        var raw = value ?? string.Empty;
-        Phone = raw;
+        Phone = value ?? string.Empty;
         _suppressPhoneFormat = false;
     }
 

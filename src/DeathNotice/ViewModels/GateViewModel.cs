@@ -105,7 +105,7 @@ namespace DeathNotice.ViewModels {
                 return;
             }
 
-            this._session.Unlock(System.Security.Cryptography.RandomNumberGenerator.GetBytes(32));
+            this._session.Unlock(System.Security.Cryptography.RandomNumberGenerator.GetBytes(VaultCryptoService.KeySize));
             await this._vault.CreateInitialUnlockCodeAsync(this.UnlockCode, this.Hint);
             await this._vault.MarkSetupDeferredAsync(false);
             await this._vault.ClearSetupFlagsAsync();

@@ -17,8 +17,8 @@ public sealed class MessagesPageViewModel(StepsViewModel steps)
     public IEnumerable Steps => steps.Steps;
 
     public static int GuidePaneIndexForViewModel(object? viewModel)
-        => viewModel is SettingsViewModel ? 2 : viewModel is CheckViewModel ? 1 : 0;
+        => viewModel is SettingsViewModel ? Pages.MainPage.SettingsPane : viewModel is CheckViewModel ? Pages.MainPage.CheckPane : Pages.MainPage.StepsPane;
 
     public static int GuidePaneIndexForTab(bool onGuideTab)
-        => onGuideTab ? Pages.MainPage.CurrentPane : 0;
+        => onGuideTab ? Pages.MainPage.CurrentPane : Pages.MainPage.StepsPane;
 }
